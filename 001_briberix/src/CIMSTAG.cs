@@ -1,0 +1,13 @@
+namespace briberix
+{
+	/// <summary>
+	/// Summary description for CIMSTAG.
+	/// </summary>
+	public class CIMSTAG
+	{		
+
+		public CIMSTAG()
+		{
+		}
+	}
+}
