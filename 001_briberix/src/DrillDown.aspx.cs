@@ -37,6 +37,23 @@ namespace briberix
 
 		}
 
+		/// <summary>
+		/// Loads the saved report named by ?id=; a link from a graph bar also carries the user
+		/// (uid) and drill level (glevel) and drills to the next account level or key.
+		/// </summary>
+		private void LoadSavedExcel(System.Web.UI.HtmlTextWriter writer)
+		{
+			id = new Guid(Request.QueryString.Get("id"));
+			excel = ExcelFormatter.Load(Server.MapPath("data"), id);
+			if (Request.QueryString.Get("uid") != null)
+				UID = Request.QueryString.Get("uid");
+			if (Request.QueryString.Get("glevel") != null)
+				level = Convert.ToInt32(Request.QueryString.Get("glevel"));
+			if (Request.QueryString["graph"] != null)
+				DrillDownAccountCode(excel);
+			LoadExcel(writer);
+		}
+
 		private void ModifyExcelForGraph()
 		{
 			for (int i=0;i < excel.Fields.Count;i++)

@@ -5,10 +5,11 @@ using SelveDex.EventLogItems;
 namespace SelveDex.EventEntryHandlers
 {
 	/// <summary>
-	/// Values start at 1, so a default zero matches neither member.
+	/// Undefined is the default zero; ProcessLog reads nothing for it.
 	/// </summary>
 	public enum EVENTLOGTYPE
 	{
+		Undefined = 0,
 		Server = 1,
 		File = 2
 	}

@@ -6,11 +6,6 @@ using SelveDex.EventLogItems;
 
 namespace SelveDex.EventEntryHandlers
 {
-    /// <summary>
-    /// Reports how many records have been read so far against the total the reader expects.
-    /// </summary>
-    public delegate void EventLogProcessorProgressDelegate(uint recordsRead, uint totalRecordCount);
-
     internal class EventLogProcessor
     {
         private ArrayList _entryHandlerList = new ArrayList();

@@ -25,6 +25,14 @@ namespace SelveDex.EventEntryHandlers
 		private int _eventCountLogged;
 		private int _eventCountExamined;
 
+		/// <summary>
+		/// The log type ("resource" or "detail") picks the logger when the first event is logged.
+		/// </summary>
+		public EventEntryHandlerPrint(string logType)
+		{
+			_logType = logType;
+		}
+
 		public DateTime DateStart
 		{
 			set										{			_dateStart = value;												}
@@ -433,6 +441,14 @@ namespace SelveDex.EventEntryHandlers
 		/// </summary>
 		private bool _waitingOnPowerRestore;
 		private DateTime _powerOffDateTime;
+
+		/// <summary>
+		/// The log type ("resource" or "detail") picks the logger when the first event is logged.
+		/// </summary>
+		public EventEntryHandlerUPS(string logType)
+		{
+			_logType = logType;
+		}
 
 		public DateTime DateStart
 		{

@@ -69,6 +69,7 @@ namespace SelveDex.EventLogReaders
 
         public const int ERROR_INSUFFICIENT_BUFFER = 122;
         public const int ERROR_NO_MORE_RECORDS = 38;
+        public const int ERROR_HANDLE_EOF = 38;
 
         /// <summary>
         /// The native function returns a BOOL, so this declaration's IntPtr return type must only

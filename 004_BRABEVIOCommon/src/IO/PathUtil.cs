@@ -20,8 +20,8 @@ namespace BRABEVIO.Common.IO
 				return 0;
 			}
 
-			// Check form of path 
-			if (pathValue[1] == Path.VolumeSeparatorChar) 
+			// Check form of path: a drive (X:), or a rooted path (/dir) where there are no drives
+			if (pathValue[1] == ':' || pathValue[0] == '/') 
 			{
 				if (pathValue.Length == 2) 
 				{

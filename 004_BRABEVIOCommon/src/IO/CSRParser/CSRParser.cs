@@ -228,15 +228,14 @@ namespace BRABEVIO.Common.IO.CSRParser
 			_recordHeader = parsedRecord[fldPosn++].ToLower().Trim();
 
 			//
-			// Should always return DateTime.MinValue in the worst case 
-			_dateStart = DateTime.Parse( parsedRecord[fldPosn++] + " " + parsedRecord[fldPosn++] , _CultureInfo);
-			// Fields are taken in order date start, time start for the start and date end, time
-			// end for the end; an empty end date and time leaves " " for DateTime.Parse.
-			_dateEnd = DateTime.Parse( parsedRecord[fldPosn++] + " " + parsedRecord[fldPosn++] , _CultureInfo);
-
-			//
-			// The catch all 
-			fldPosn += 1;
+			// Fields are date start, date end (yyyyMMdd), time start, time end (HH:mm:ss); an empty
+			// date keeps the value Clear set, MinValue for the start and MaxValue for the end.
+			string[] dateFormats = new string[] { "yyyyMMdd HH:mm:ss", "yyyyMMdd" };
+			if (parsedRecord[fldPosn].Length > 0)
+				_dateStart = DateTime.ParseExact((parsedRecord[fldPosn] + " " + parsedRecord[fldPosn+2]).Trim(), dateFormats, _CultureInfo, System.Globalization.DateTimeStyles.None);
+			if (parsedRecord[fldPosn+1].Length > 0)
+				_dateEnd = DateTime.ParseExact((parsedRecord[fldPosn+1] + " " + parsedRecord[fldPosn+3]).Trim(), dateFormats, _CultureInfo, System.Globalization.DateTimeStyles.None);
+			fldPosn += 4;
 
 			//
 			// Shift Code 
@@ -329,7 +328,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 		//
 		//	Clears out any internal state (file buffers)
 		//
-		private void Clear() 
+		public void Clear() 
 		{
 			// Dates are reset to MinValue start and MaxValue end, the widest range, unlike the
 			// analyzer's starting values.
