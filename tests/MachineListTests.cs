@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using BRABEVIO.Common.MachineList;
+using Xunit;
+
+namespace BRABEVIO.Tests
+{
+	/// <summary>
+	/// Job L10: the Win32 machine list over the stand-in network (WINAPI_NETWORK); the test run
+	/// itself goes through stubs/winapi/run, as the README's test command does.
+	/// </summary>
+	public class MachineListTests
+	{
+		[Fact]
+		public void Win32ListHasEveryMachineOfTheNetwork()
+		{
+			string file = Path.Combine(ProgramRun.NewFolder("net"), "network.txt");
+			File.WriteAllText(file, "CIMSLAB\\HOST1\nCIMSLAB\\HOST2\nOTHER\\HOST3\n");
+			Environment.SetEnvironmentVariable("WINAPI_NETWORK", file);
+			DomainMachineNameListWin32 list = new DomainMachineNameListWin32();
+			list.RefreshList();
+			System.Collections.IList names = list;
+			Assert.Equal(3, list.Count);
+			Assert.True(names.Contains(@"\\HOST1") && names.Contains(@"\\HOST2") && names.Contains(@"\\HOST3"));
+
+			// The ADSI list asks Mono's System.DirectoryServices for WinNT://, which it lacks.
+			Assert.ThrowsAny<Exception>(() => new DomainMachineNameListADSI().RefreshList("CIMSLAB"));
+		}
+	}
+}
