@@ -25,13 +25,13 @@ namespace SelveDex.EventLogReaders
         /// <summary>
         /// Reads a null terminated ANSI string that must end before the given limit.
         /// </summary>
-        private static string ReadAnsiString(IntPtr ptr, uint limit, out uint bytesUsed)
+        private static string ReadAnsiString(IntPtr ptr, long limit, out uint bytesUsed)
         {
             int count = 0;
 
             // Stops at the first zero byte or at the limit, whichever comes first, so a string
             // missing its terminator cannot run past the record.
-            while ((uint)ptr + (uint)count < limit && Marshal.ReadByte(ptr, count) != 0)
+            while (ptr.ToInt64() + count < limit && Marshal.ReadByte(ptr, count) != 0)
             {
                 count++;
             }
@@ -139,15 +139,15 @@ namespace SelveDex.EventLogReaders
                         EventLogItem logEntry = null;
                         IntPtr ptrBuff = buffer;
                         // One read may return several records packed back to back; addresses are
-                        // compared as 32-bit unsigned values.
-                        uint buffEnd = (uint)buffer + bytesRead;
+                        // compared as 64-bit values.
+                        long buffEnd = buffer.ToInt64() + bytesRead;
                         uint headerSize = (uint)Marshal.SizeOf(typeof(Win32API.EVENTLOGRECORD));
 
-                        while ((uint)ptrBuff < buffEnd)  //Compare to see if we are too far
+                        while (ptrBuff.ToInt64() < buffEnd)  //Compare to see if we are too far
                         {
                             // A leftover fragment smaller than a header cannot hold another
                             // record.
-                            if (buffEnd - (uint)ptrBuff < headerSize)
+                            if (buffEnd - ptrBuff.ToInt64() < headerSize)
                             {
                                 break;
                             }
@@ -164,12 +164,12 @@ namespace SelveDex.EventLogReaders
                             // A length below the header size could stop the loop from moving
                             // forward, and one past the data read would run off the buffer; either
                             // ends parsing of this buffer.
-                            if (recordLength < headerSize || recordLength > buffEnd - (uint)ptrBuff)
+                            if (recordLength < headerSize || recordLength > buffEnd - ptrBuff.ToInt64())
                             {
                                 break;
                             }
 
-                            uint recordEnd = (uint)ptrBuff + recordLength;
+                            long recordEnd = ptrBuff.ToInt64() + recordLength;
                             uint bytesUsed;
 
                             logEntry.Category = "**not implemented**";
@@ -182,12 +182,12 @@ namespace SelveDex.EventLogReaders
                             logEntry.TimeGenerated = EventDateOrigin + new System.TimeSpan(logRecord.timeGenerated * System.TimeSpan.TicksPerSecond);
                             logEntry.TimeWritten = EventDateOrigin + new System.TimeSpan(logRecord.timeWritten * System.TimeSpan.TicksPerSecond);
                             /* Next is sources name. */
-                            IntPtr ptrSource = (IntPtr)((uint)ptrBuff + 
+                            IntPtr ptrSource = new IntPtr(ptrBuff.ToInt64() + 
                                                Marshal.SizeOf(logRecord));
 
                             logEntry.Source = ReadAnsiString(ptrSource, recordEnd, out bytesUsed);
                             /* Get machine name. */
-                            IntPtr ptrMachine = (IntPtr)((uint)ptrSource + 
+                            IntPtr ptrMachine = new IntPtr(ptrSource.ToInt64() + 
                                                 bytesUsed);
 
                             logEntry.MachineName = ReadAnsiString(ptrMachine, recordEnd, out bytesUsed);
@@ -199,11 +199,11 @@ namespace SelveDex.EventLogReaders
                             // string comes back empty rather than reading outside the record.
                             if ((uint)logRecord.stringOffset <= recordLength)
                             {
-                                ptrStrings = (IntPtr)((uint)ptrBuff + (uint)logRecord.stringOffset);
+                                ptrStrings = new IntPtr(ptrBuff.ToInt64() + logRecord.stringOffset);
                             }
                             else
                             {
-                                ptrStrings = (IntPtr)recordEnd;
+                                ptrStrings = new IntPtr(recordEnd);
                             }
 
                             for (int x = 0; x < logRecord.numStrings; x++)
@@ -212,9 +212,9 @@ namespace SelveDex.EventLogReaders
 
                                 // Once the pointer reaches recordEnd it stays there, and the
                                 // remaining strings come back empty.
-                                if ((uint)ptrStrings < recordEnd)
+                                if (ptrStrings.ToInt64() < recordEnd)
                                 {
-                                    ptrStrings = (IntPtr)((uint)ptrStrings + 
+                                    ptrStrings = new IntPtr(ptrStrings.ToInt64() + 
                                                   bytesUsed);
                                 }
                             }
@@ -224,7 +224,7 @@ namespace SelveDex.EventLogReaders
                             this._logEntries.Add(logEntry);
 
                             /* Move to next entry. */
-                            ptrBuff = (IntPtr)recordEnd;
+                            ptrBuff = new IntPtr(recordEnd);
 
                             /* Notify progress. */
                             if (_evtReadProgress != null)
