@@ -78,8 +78,16 @@ namespace briberix
 			// Initialize the object.
 			Dispose();
 
-			// Create the late bound object.
-			m_comType = Type.GetTypeFromProgID(className);
+			// Create the late bound object; where there is no COM activation, the class is taken by
+			// its full name from the assembly named after its library.
+			try
+			{
+				m_comType = Type.GetTypeFromProgID(className);
+			}
+			catch (NotImplementedException)
+			{
+				m_comType = Type.GetType(className + ", " + className.Substring(0, className.IndexOf('.')));
+			}
 
 			if(m_comType==null)
 			{
@@ -598,7 +606,7 @@ namespace briberix.BRABEVIOComponents
 
 			SqlCommand cmd = oconn.CreateCommand();
 			cmd.CommandText = sSQL.ToString();
-			cmd.Parameters.Add(new SqlParameter("@GroupID", user.ID.ToString()));
+			cmd.Parameters.Add(new SqlParameter("@GroupID", user.groupID.ToString()));
 			ListItem li = null;
 			ListItem li2 = null;
 			SqlDataReader dr = cmd.ExecuteReader();
