@@ -277,12 +277,12 @@ namespace briberix
 			
 				ExcelField field = (ExcelField)excel.Fields[i];
 				if(field.Sortable || field.Selectable || field.Criteria){
-					string temp = "_ctl"+cntrl+":FIELD_"+field.TrueName;
+					string temp = "ctl"+cntrl.ToString("00")+"$FIELD_"+field.TrueName;
 					if(Request.Form[temp] != null)
 					{
-						if(Request.Form["_ctl"+cntrl+":FIELD_"+field.TrueName].Trim() == "Condition")
+						if(Request.Form["ctl"+cntrl.ToString("00")+"$FIELD_"+field.TrueName].Trim() == "Condition")
 							field.SetCondition(Request.Form[field.TrueName+"_op"].Trim(), Request.Form[field.TrueName+"_val"]);
-						field.SetAction(Request.Form["_ctl"+cntrl+":FIELD_"+field.TrueName].Trim());
+						field.SetAction(Request.Form["ctl"+cntrl.ToString("00")+"$FIELD_"+field.TrueName].Trim());
 						HttpCookie cookie = new HttpCookie(field.TrueName,Request.Form[temp]);
 						cookie.Expires = DateTime.Now.AddDays(365);
 						Response.Cookies.Add(cookie);						
@@ -454,7 +454,7 @@ namespace briberix
 				}
 				catch(Exception e)
 				{
-					if(e.GetType()==typeof(System.IO.FileNotFoundException))
+					if(e.GetType()==typeof(System.IO.FileNotFoundException) || (e is HttpException && ((HttpException)e).GetHttpCode() == 404))
 					{
 						SPParam parm = (SPParam)excel.CustomControls[x];
 						if(Request.QueryString.Get("Debug")!=null)
@@ -562,7 +562,7 @@ namespace briberix
 						if(Request.Cookies[field.TrueName] != null && Request.Cookies[field.TrueName].Value =="Sort Ascending")
 							tmpLI.Selected = true;
 						tmpCS.CurSelect1.Items.Add(tmpLI);
-						tmpLI = new ListItem("Sort Descending");
+						tmpLI = new ListItem("Sort Desending");
 						if(Request.Cookies[field.TrueName] != null && Request.Cookies[field.TrueName].Value =="Sort Desending")
 							tmpLI.Selected = true;
 						tmpCS.CurSelect1.Items.Add(tmpLI);

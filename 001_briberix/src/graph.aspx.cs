@@ -211,12 +211,12 @@ namespace briberix
 				ExcelField field=(ExcelField)excel.Fields[i];
 				if (field.Sortable || field.Selectable || field.Criteria)
 				{
-					string aspName = "_ctl" + x + ":FIELD_" + field.TrueName;
+					string aspName = "ctl" + x.ToString("00") + "$FIELD_" + field.TrueName;
 					if (Request.Form[aspName]!=null)
 					{
-						if (Request.Form["_ctl" + x + ":FIELD_" + field.TrueName].Trim() =="Condition")
+						if (Request.Form["ctl" + x.ToString("00") + "$FIELD_" + field.TrueName].Trim() =="Condition")
 							field.SetCondition(Request.Form[field.TrueName + "_op"].Trim(), Request.Form[field.TrueName + "_val"]);					
-						field.SetAction(Request.Form["_ctl" + x + ":FIELD_" + field.TrueName].Trim());
+						field.SetAction(Request.Form["ctl" + x.ToString("00") + "$FIELD_" + field.TrueName].Trim());
 					
 						HttpCookie ck=new HttpCookie(field.TrueName, Request.Form[aspName]);
 						ck.Expires=DateTime.Now.AddHours(5);
@@ -292,7 +292,7 @@ namespace briberix
 				}
 				catch (Exception ex)
 				{
-					if (ex.GetType()==typeof(System.IO.FileNotFoundException))
+					if (ex.GetType()==typeof(System.IO.FileNotFoundException) || (ex is HttpException && ((HttpException)ex).GetHttpCode() == 404))
 					{
 						SPParam custParam=(SPParam)excel.CustomControls[i];
 						if (Request.QueryString.Get("Debug") != null)
