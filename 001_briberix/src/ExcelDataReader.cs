@@ -205,7 +205,8 @@ namespace briberix
 
 			CrossTabValues = new ArrayList();
 			
-			crosstab.Columns.Add(" ");
+			// The corner column shows blank; a name of only white space is refused by data binding.
+			crosstab.Columns.Add("&nbsp;");
 			
 			int xAxisLevelMax = Formatter.XAxisMax;
 
