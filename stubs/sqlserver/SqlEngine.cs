@@ -152,8 +152,6 @@ namespace SqlServerStandIn
 						return d;
 					throw new SqlServerError(8114, "Error converting data type nvarchar to " + type + ".");
 				case "datetime": case "date": case "smalldatetime":
-					if (value is DateTime)
-						return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 					if (DateTime.TryParse(text, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None, out dt))
 						return dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 					throw new SqlServerError(241, "Conversion failed when converting date and/or time from character string.");

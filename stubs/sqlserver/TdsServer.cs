@@ -290,41 +290,16 @@ namespace SqlServerStandIn
 						return Encoding.UTF8.GetString(data);
 					return data;
 				}
-				case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: // 1-byte length types
+				case 0x26: case 0x68: case 0x6D: // INTN, BITN, FLTN
 				{
 					U8();
 					int length = U8();
 					if (length == 0)
 						return null;
 					byte[] v = Take(length);
-					if (type == 0x26 || type == 0x68)
-						return length == 1 ? v[0] : length == 2 ? BitConverter.ToInt16(v, 0) : length == 4 ? BitConverter.ToInt32(v, 0) : BitConverter.ToInt64(v, 0);
 					if (type == 0x6D)
 						return length == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
-					if (type == 0x6E)
-						return length == 4 ? BitConverter.ToInt32(v, 0) / 10000.0 : ((long)BitConverter.ToInt32(v, 0) << 32 | BitConverter.ToUInt32(v, 4)) / 10000.0;
-					if (type == 0x6F)
-						return length == 4
-							? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v, 0)).AddMinutes(BitConverter.ToUInt16(v, 2))
-							: new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(BitConverter.ToUInt32(v, 4) * 10 / 3.0);
-					return new Guid(v);
-				}
-				case 0x6A: case 0x6C: // DECIMALN, NUMERICN
-				{
-					U8();
-					U8(); // precision
-					int scale = U8();
-					int length = U8();
-					if (length == 0)
-						return null;
-					int sign = U8();
-					byte[] mag = Take(length - 1);
-					decimal d = 0;
-					for (int i = mag.Length - 1; i >= 0; i--)
-						d = d * 256 + mag[i];
-					for (int i = 0; i < scale; i++)
-						d /= 10;
-					return (double)(sign == 0 ? -d : d);
+					return length == 1 ? v[0] : length == 2 ? BitConverter.ToInt16(v, 0) : length == 4 ? BitConverter.ToInt32(v, 0) : BitConverter.ToInt64(v, 0);
 				}
 				default:
 					throw new SqlServerError(8009, "Parameter type 0x" + type.ToString("X2") + " is not supported by this server.");
