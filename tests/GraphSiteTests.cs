@@ -100,6 +100,13 @@ namespace BRABEVIO.Tests
 			Assert.Equal(new string[] { "DISKSIZE", "WPRTPRPC", "EVTUPSBT" }, new List<string>(bars.Keys).ToArray());
 			Assert.Contains("&glevel=2", bars["WPRTPRPC"]);
 			Assert.Contains("usemap='#CIMSBAR'", next);
+
+			// Past the account levels a rate's bar drills to that account's dates of the rate.
+			string dates = b.Get(bars["DISKSIZE"]);
+			MatchCollection areas = Regex.Matches(dates, "<area alt='([^']*)' [^>]*coords='[^,]*,(\\d+),");
+			Assert.True(areas.Count == 3, dates);
+			Assert.Equal(2024, DateTime.Parse(areas[2].Groups[1].Value).Year);
+			Assert.True(int.Parse(areas[2].Groups[2].Value) < int.Parse(areas[1].Groups[2].Value), dates);
 		}
 
 		[Fact]

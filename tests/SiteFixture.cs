@@ -70,24 +70,7 @@ namespace BRABEVIO.Tests
 			return Send(formUrl, body.ToString(), true);
 		}
 
-		/// <summary>
-		/// Mono's ASP.NET now and then loses the abort of Response.Redirect(url, true) called inside a
-		/// catch, and answers 500 "ThreadStateException" for that request or the next one on its
-		/// worker thread; a browser's user reloads, and so does this (that error only, at most twice).
-		/// </summary>
 		private string Send(string url, string form, bool follow)
-		{
-			string page = null;
-			for (int attempt = 0; attempt < 3; attempt++)
-			{
-				page = SendOnce(url, form, follow);
-				if (StatusCode != 500 || !page.Contains("ThreadStateException"))
-					break;
-			}
-			return page;
-		}
-
-		private string SendOnce(string url, string form, bool follow)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.CookieContainer = Cookies;

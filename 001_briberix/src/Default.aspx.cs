@@ -16,9 +16,10 @@ namespace briberix
             Response.Write("<BR>session : " + Session.SessionID);
             Session["brabevio_session"] = Request.QueryString.Get("s");
             if (Request.QueryString["graph"] != null)
-                Response.Redirect("graph.aspx", true);
+                Response.Redirect("graph.aspx", false);
             else
-                Response.Redirect("excel1.aspx", true);
+                Response.Redirect("excel1.aspx", false);
+            Context.ApplicationInstance.CompleteRequest();
 		}
 
 		#region Web Form Designer generated code

@@ -39,7 +39,8 @@ namespace briberix
 
 		/// <summary>
 		/// Loads the saved report named by ?id=; a link from a graph bar also carries the user
-		/// (uid) and drill level (glevel) and drills to the next account level or key.
+		/// (uid) and drill level (glevel) and drills to the next account level or key, or past
+		/// the account levels to the rows of the bar's drill column.
 		/// </summary>
 		private void LoadSavedExcel(System.Web.UI.HtmlTextWriter writer)
 		{
@@ -49,8 +50,18 @@ namespace briberix
 				UID = Request.QueryString.Get("uid");
 			if (Request.QueryString.Get("glevel") != null)
 				level = Convert.ToInt32(Request.QueryString.Get("glevel"));
-			if (Request.QueryString["graph"] != null)
+			if (Request.QueryString["graph"] != null && level == 1)
 				DrillDownAccountCode(excel);
+			else if (Request.QueryString["graph"] != null)
+			{
+				// past the account levels: keep the rows that meet every field condition
+				ModifyExcelForGraph();
+				level++;
+				excel.Condition = "";
+				foreach (ExcelField ef in excel.Fields)
+					if (ef.Condition != null && ef.Condition != "")
+						excel.Condition += (excel.Condition == "" ? "" : " AND ") + ef.Condition;
+			}
 			LoadExcel(writer);
 		}
 

@@ -219,7 +219,9 @@ namespace briberix
 				}
 				if(!openedInExcel)
 				{
-                    Response.Redirect(Request.Url.ToString() + "&action=showSaved&id=" + id + "&ssName=" + excel.Name + "&" + Request.QueryString.ToString() + "&sid=" + Session["brabevio_session"].ToString(),true);
+                    Response.Redirect(Request.Url.ToString() + "&action=showSaved&id=" + id + "&ssName=" + excel.Name + "&" + Request.QueryString.ToString() + "&sid=" + Session["brabevio_session"].ToString(),false);
+                    Context.ApplicationInstance.CompleteRequest();
+                    return;
                 }
 				if(Request.QueryString.Get("action") != "showDrillDown")
 					dataReader = new ExcelDataReader(excel, web.OCONN);

@@ -149,7 +149,9 @@ namespace briberix
 
 			if (!openedInExcel)
 			{
-				Response.Redirect(Request.Url.ToString() + "?action=showSaved&id=" + id + "&ssName=" + excel.Name, true);
+				Response.Redirect(Request.Url.ToString() + "?action=showSaved&id=" + id + "&ssName=" + excel.Name, false);
+				Context.ApplicationInstance.CompleteRequest();
+				return;
 			}
 
 				try 

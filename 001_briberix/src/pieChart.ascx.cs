@@ -31,6 +31,9 @@ namespace briberix
 			if (keyColumnName=="")
 				keyColumnName=labelColumnName;
 
+			// draw the rows the view shows (its filter and sort), not every row of its table
+			ds = ds.ToTable().DefaultView;
+
 			for (i=0; i<ds.Table.Rows.Count; i++)
 			{
 				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0")
