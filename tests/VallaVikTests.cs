@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using BRABEVIO.Common.IO.CSRParser;
+using BRABEVIO.WinDisk.FileSystemScanner;
+using BRABEVIO.WinDisk.FileSystemTreeCollector;
 using Xunit;
 
 namespace BRABEVIO.Tests
@@ -79,6 +82,27 @@ namespace BRABEVIO.Tests
 			Assert.Equal(new decimal[] { 2, 4.929688m }, r[unc + @"\a"]);
 			Assert.Equal(new decimal[] { 2, 8.882812m }, r[unc + @"\a\a1"]);
 			Assert.Equal(new decimal[] { 1, 0.097656m }, r[unc + @"\b"]);
+		}
+
+		[Fact]
+		public void EachFileCountsUnderItsOwnOwner()
+		{
+			string folder = ProgramRun.NewFolder("vv4");
+			File.WriteAllBytes(Path.Combine(folder, "a"), new byte[10]);
+			File.WriteAllBytes(Path.Combine(folder, "b"), new byte[200]);
+			System.Diagnostics.Process.Start("chown", "nobody " + Path.Combine(folder, "a")).WaitForExit();
+
+			FSTreeCollectorST collector = new FSTreeCollectorST();
+			collector.CollectOwnerDetails = true;
+			IEnumerable dirs;
+			collector.Run(folder, out dirs);
+			foreach (DirectorySummary dir in dirs)
+			{
+				OwnerDetail nobody = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\nobody"];
+				OwnerDetail root = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\root"];
+				Assert.Equal(2, dir.OwnerDetails.Count);
+				Assert.Equal(new long[] { 1, 10, 1, 200 }, new long[] { nobody.TotalFiles, nobody.TotalFileSize, root.TotalFiles, root.TotalFileSize });
+			}
 		}
 
 		[Fact]

@@ -47,7 +47,8 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 		}
 
 		/// <summary>
-		/// Searched linearly, so each lookup costs one EqualSid call per cached entry.
+		/// Each entry holds a file's security descriptor; searched linearly, so each lookup
+		/// compares the owner SID with each cached descriptor's owner (one EqualSid call per entry).
 		/// </summary>
 		ArrayList _SIDEntries = new ArrayList();
 
@@ -126,12 +127,24 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 					throw( new Exception("Unable to get SID for file '" + fileName + "'") );
 				}
 
+				// Get the owner SID, and compare it with each cached descriptor's owner
+				IntPtr pSid         = IntPtr.Zero;
+				IntPtr pEntrySid    = IntPtr.Zero;
+				bool bSidDefaulted = false;
+
+				if (!Win32SID.GetSecurityDescriptorOwner(pSD, out pSid, 
+					out bSidDefaulted)) 
+				{
+					throw( new Exception("Error calling Win32 GetSecurityDescriptorOwner") );
+				}      
+
 				// Lookup SID.  Check validity of *pSid.
 				foreach (Win32SIDEntry sidEntry in _SIDEntries)
 				{
-					// A matching entry returns the cached names without calling LookupAccountSid.
-					if 	( sidEntry.SID != IntPtr.Zero && pSD != IntPtr.Zero &&
-						Win32SID.EqualSid(sidEntry.SID, pSD) ) 
+					// A matching owner returns the cached names without calling LookupAccountSid.
+					if 	( sidEntry.SID != IntPtr.Zero && pSid != IntPtr.Zero &&
+						Win32SID.GetSecurityDescriptorOwner(sidEntry.SID, out pEntrySid, out bSidDefaulted) &&
+						Win32SID.EqualSid(pEntrySid, pSid) ) 
 					{
 						nameAccount = sidEntry.Account ;
 						nameDomain = sidEntry.Domain;
@@ -140,15 +153,7 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 						return;
 					}
 				}
-				// Not in cache get SID, and compare it
-				IntPtr pSid         = IntPtr.Zero;
-				bool bSidDefaulted = false;
-
-				if (!Win32SID.GetSecurityDescriptorOwner(pSD, out pSid, 
-					out bSidDefaulted)) 
-				{
-					throw( new Exception("Error calling Win32 GetSecurityDescriptorOwner") );
-				}      
+				// Not in cache: look the owner SID up
 
 				// Call lookup account SID first, initially to get SIZEs
 				uint cchName       = 0;
