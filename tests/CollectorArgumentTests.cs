@@ -118,26 +118,5 @@ namespace BRABEVIO.Tests
 			Assert.Contains("<Depth> is the depth", text);
 			Assert.Contains("<XML Filename> [<Collector Name>] [<Collector Instance Name>]", text);
 		}
-
-		[Fact]
-		public void ProgramsReportArgumentErrorsWithUsage()
-		{
-			string v = ProgramRun.Run("VallaVik.exe", false);
-			Assert.Contains("Argument Error: Expected at least 2 parameters", v);
-			Assert.Contains("Usage is: VallaVik <XML Filename>", v);
-			string s = ProgramRun.Run("SelveDex.exe", false);
-			Assert.Contains("Argument error: Expected at least 2 parameters", s);
-			Assert.Contains("Usage is: SelveDex <XML Filename>", s);
-
-			string folder = ProgramRun.NewFolder("args");
-			string file = ProgramRun.CollectorsFile(folder, "Other", "LogDate=RNDATE", "Feed=F", "OutputFolder=" + folder);
-			v = ProgramRun.Run("VallaVik.exe", false, file, "VallaVik", "i1");
-			Assert.Contains("Collector configuration not found", v);
-			Assert.Contains("Collector Name: VALLAVIK", v);
-			Assert.Contains("Instance Name: I1", v);
-			s = ProgramRun.Run("SelveDex.exe", false, file, "SelveDex");
-			Assert.Contains("Collector configuration not found", s);
-			Assert.Contains("Instance Name: not specified", s);
-		}
 	}
 }

@@ -118,7 +118,7 @@ namespace BRABEVIO.Tests
 			Assert.Contains("Please use the crosstab wizard below", form);
 			Assert.Contains("<select name=\"xaxis1\">", form);
 			Assert.Contains("CrossTabWizard.aspx?vals=", form);
-			Assert.Contains("Rate Code", b.Get(_url + "CrossTabWizard.aspx?vals=" + Uri.EscapeDataString("RateCode$$Rate Code^^Cost$$Cost^^")));
+			Assert.Contains("id='RateCode' class='ssField' draggable='true' ondblclick='showCriWizard(this)'", b.Get(_url + "CrossTabWizard.aspx?vals=" + Uri.EscapeDataString("RateCode$$Rate Code^^Cost$$Cost^^")));
 
 			string table = b.Submit(formUrl, form, With(CostParameters, "AccountLength", "6", "yaxis1", "AccountCode", "xaxis1", "RateCode", "xaxis2", "Cost",
 				"crTabFunction", "Sum", "criString", "", "contentCriString", "", "Submit1", "Run Report"));

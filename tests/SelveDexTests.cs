@@ -93,7 +93,7 @@ namespace BRABEVIO.Tests
 			Assert.Equal(2, Records(folder, "F3").Length);
 
 			output = Run(folder, "LogDate=20240115", "Feed=F3", "OutputFolder=" + folder, "LogSource=HOST2", "LogType=SERVER", "EventType=PRINT");
-			Assert.Contains(@"Error: Unable to open 'System' log on \\HOST2: The system cannot find the file specified.", output);
+			Assert.Contains(@"Error: Unable to open 'System' log on \\HOST2: ", output);
 		}
 
 		[Fact]

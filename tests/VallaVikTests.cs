@@ -134,6 +134,8 @@ namespace BRABEVIO.Tests
 			Assert.Contains("Usage is: VallaVik", output);
 			output = RunVallaVik(folder, "LogDate=20240101", "Feed=F", "OutputFolder=" + folder, "PathToScan=" + folder + "/missing");
 			Assert.Contains("Error: Path '" + folder + "/missing' is not valid.", output);
+			output = ProgramRun.Run("VallaVik.exe", false, ProgramRun.CollectorsFile(folder, "Other", "LogDate=RNDATE"), "VallaVik", "i1");
+			Assert.Contains("Collector configuration not found", output);
 		}
 	}
 }

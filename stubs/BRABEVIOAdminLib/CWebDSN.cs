@@ -11,12 +11,7 @@ namespace BRABEVIOAdminLib
 	{
 		public string BuildConnectionString(string serverName)
 		{
-			string dsn = ConfigurationManager.AppSettings[serverName];
-			if (dsn == null)
-			{
-				throw new ConfigurationErrorsException("No connection string is set for server '" + serverName + "'.");
-			}
-			return dsn;
+			return ConfigurationManager.AppSettings[serverName];
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace SqlServerStandIn
 		}
 
 		private static readonly Regex ProcedurePattern = new Regex(
-			@"^(?:\s*--[^\n]*\n)*\s*CREATE\s+PROC(?:EDURE)?\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\bAS\b(.*)$",
+			@"^(?:\s*--[^\n]*\n)*\s*CREATE\s+PROCEDURE\s+(\w+)(.*?)\bAS\b(.*)$",
 			RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		private static readonly Regex ParameterPattern = new Regex(@"@(\w+)\s+(\w+)", RegexOptions.IgnoreCase);
 
@@ -67,11 +67,6 @@ namespace SqlServerStandIn
 			string text = s.ToString();
 			long from = Convert.ToInt64(start, CultureInfo.InvariantCulture) - 1;
 			long count = Convert.ToInt64(length, CultureInfo.InvariantCulture);
-			if (from < 0)
-			{
-				count += from;
-				from = 0;
-			}
 			if (count <= 0 || from >= text.Length)
 				return "";
 			return text.Substring((int)from, (int)Math.Min(count, text.Length - from));
@@ -115,7 +110,6 @@ namespace SqlServerStandIn
 		/// <summary>Runs a procedure of the script; a parameter not sent (or sent as default) is NULL.</summary>
 		public List<ResultSet> ExecuteProcedure(string name, IDictionary<string, object> sent, out int affected)
 		{
-			name = Regex.Replace(name, @"^(\[?\w+\]?\.)*\[?|\]$", "");
 			Procedure p;
 			if (!_procedures.TryGetValue(name, out p))
 				throw new SqlServerError(2812, "Could not find stored procedure '" + name + "'.");
@@ -139,7 +133,6 @@ namespace SqlServerStandIn
 				return DBNull.Value;
 			string text = Convert.ToString(value, CultureInfo.InvariantCulture);
 			long l;
-			double d;
 			DateTime dt;
 			switch (type)
 			{
@@ -147,10 +140,6 @@ namespace SqlServerStandIn
 					if (long.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out l))
 						return l;
 					throw new SqlServerError(245, "Conversion failed when converting the value '" + text + "' to data type " + type + ".");
-				case "float": case "real": case "money": case "decimal": case "numeric":
-					if (double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-						return d;
-					throw new SqlServerError(8114, "Error converting data type nvarchar to " + type + ".");
 				case "datetime": case "date": case "smalldatetime":
 					if (DateTime.TryParse(text, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None, out dt))
 						return dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);

@@ -1,6 +1,6 @@
 // Stand-in for SQL Server (not SQL Server): a small TDS 7.4 server on 127.0.0.1 that the project's
 // System.Data.SqlClient (Mono's, plain-text login) talks to. It answers PRELOGIN, LOGIN7, SQL
-// batches, RPCs (sp_executesql and stored procedures) and attention, and hands the SQL to SqlEngine.
+// batches and RPCs (sp_executesql and stored procedures), and hands the SQL to SqlEngine.
 //
 // Start: dotnet SqlServerStandIn.dll <database script> [port]   (port defaults to $SQLSERVER_PORT,
 // else 14330). It prints "listening on 127.0.0.1:<port>" once the script is loaded.
@@ -60,8 +60,6 @@ namespace SqlServerStandIn
 								break;
 							case 0x10: // LOGIN7
 								packetSize = BitConverter.ToInt32(body, 8);
-								if (packetSize < 512 || packetSize > 32767)
-									packetSize = 4096;
 								reply.LoginAck(packetSize);
 								break;
 							case 0x01: // SQL batch
@@ -69,12 +67,6 @@ namespace SqlServerStandIn
 								break;
 							case 0x03: // RPC
 								Rpc(body, reply);
-								break;
-							case 0x06: // attention
-								reply.Done(0xFD, 0x20, 0);
-								break;
-							default: // transaction manager and others: nothing to do
-								reply.Done(0xFD, 0, 0);
 								break;
 						}
 						WriteMessage(stream, reply.ToArray(), packetSize);
@@ -186,10 +178,7 @@ namespace SqlServerStandIn
 				List<ResultSet> results;
 				if (procedure == "sp_executesql")
 				{
-					string sql = positional.Count > 0 ? (string)positional[0] : (string)parameters["@stmt"];
-					parameters.Remove("@stmt");
-					parameters.Remove("@params");
-					results = _engine.Execute(sql, parameters, out affected);
+					results = _engine.Execute((string)positional[0], parameters, out affected);
 				}
 				else
 				{
@@ -259,47 +248,14 @@ namespace SqlServerStandIn
 			int type = U8();
 			switch (type)
 			{
-				case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: // variable length, 2-byte max
+				case 0xE7: // NVARCHAR: max length, collation, length, UTF-16 text
 				{
-					int max = U16();
-					if (type != 0xA5 && type != 0xAD)
-						Take(5); // collation
-					byte[] data;
-					if (max == 0xFFFF)
-					{
-						ulong total = BitConverter.ToUInt64(_b, _p);
-						_p += 8;
-						if (total == ulong.MaxValue)
-							return null;
-						MemoryStream chunks = new MemoryStream();
-						int chunk;
-						while ((chunk = BitConverter.ToInt32(Take(4), 0)) > 0)
-							chunks.Write(Take(chunk), 0, chunk);
-						data = chunks.ToArray();
-					}
-					else
-					{
-						int length = U16();
-						if (length == 0xFFFF)
-							return null;
-						data = Take(length);
-					}
-					if (type == 0xE7 || type == 0xEF)
-						return Encoding.Unicode.GetString(data);
-					if (type == 0xA7 || type == 0xAF)
-						return Encoding.UTF8.GetString(data);
-					return data;
-				}
-				case 0x26: case 0x68: case 0x6D: // INTN, BITN, FLTN
-				{
-					U8();
-					int length = U8();
-					if (length == 0)
+					U16();
+					Take(5);
+					int length = U16();
+					if (length == 0xFFFF)
 						return null;
-					byte[] v = Take(length);
-					if (type == 0x6D)
-						return length == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
-					return length == 1 ? v[0] : length == 2 ? BitConverter.ToInt16(v, 0) : length == 4 ? BitConverter.ToInt32(v, 0) : BitConverter.ToInt64(v, 0);
+					return Encoding.Unicode.GetString(Take(length));
 				}
 				default:
 					throw new SqlServerError(8009, "Parameter type 0x" + type.ToString("X2") + " is not supported by this server.");
@@ -438,9 +394,7 @@ namespace SqlServerStandIn
 					}
 					else
 					{
-						byte[] text = Encoding.Unicode.GetBytes(v is byte[] ? BitConverter.ToString((byte[])v) : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
-						if (text.Length > 8000)
-							Array.Resize(ref text, 8000);
+						byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
 						U16(text.Length);
 						Bytes(text);
 					}

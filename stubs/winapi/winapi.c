@@ -29,12 +29,9 @@ typedef void *HANDLE;
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_PATH_NOT_FOUND 3
 #define ERROR_ACCESS_DENIED 5
-#define ERROR_INVALID_HANDLE 6
 #define ERROR_NO_MORE_FILES 18
 #define ERROR_HANDLE_EOF 38
-#define ERROR_INVALID_PARAMETER 87
 #define ERROR_INSUFFICIENT_BUFFER 122
-#define ERROR_MORE_DATA 234
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_NOT_ALL_ASSIGNED 1300
 #define ERROR_NO_SUCH_PRIVILEGE 1313
@@ -193,8 +190,6 @@ HANDLE FindFirstFileExW(const uint16_t *pattern, int info_level, FIND_DATA *fd, 
 BOOL FindNextFile(HANDLE handle, FIND_DATA *fd)
 {
 	FIND_HANDLE *h = handle;
-	if (h == NULL || handle == INVALID_HANDLE)
-		return fail(ERROR_INVALID_HANDLE);
 	if (h->next >= h->count)
 		return fail(ERROR_NO_MORE_FILES);
 	fill_find_data(h, fd);
@@ -205,8 +200,6 @@ BOOL FindClose(HANDLE handle)
 {
 	FIND_HANDLE *h = handle;
 	int i;
-	if (h == NULL || handle == INVALID_HANDLE)
-		return fail(ERROR_INVALID_HANDLE);
 	for (i = 0; i < h->count; i++)
 		free(h->names[i]);
 	free(h->names);
@@ -219,20 +212,10 @@ static const struct { int code; const char *text; } messages[] = {
 	{ ERROR_FILE_NOT_FOUND, "The system cannot find the file specified." },
 	{ ERROR_PATH_NOT_FOUND, "The system cannot find the path specified." },
 	{ ERROR_ACCESS_DENIED, "Access is denied." },
-	{ ERROR_INVALID_HANDLE, "The handle is invalid." },
-	{ ERROR_NO_MORE_FILES, "There are no more files." },
-	{ ERROR_HANDLE_EOF, "Reached the end of the file." },
-	{ ERROR_INVALID_PARAMETER, "The parameter is incorrect." },
-	{ ERROR_INSUFFICIENT_BUFFER, "The data area passed to a system call is too small." },
-	{ ERROR_MORE_DATA, "More data is available." },
-	{ ERROR_NO_MORE_ITEMS, "No more data is available." },
-	{ ERROR_NOT_ALL_ASSIGNED, "Not all privileges or groups referenced are assigned to the caller." },
-	{ ERROR_NO_SUCH_PRIVILEGE, "A specified privilege does not exist." },
-	{ ERROR_NONE_MAPPED, "No mapping between account names and security IDs was done." },
 	{ ERROR_EVENTLOG_FILE_CORRUPT, "The event log file is corrupted." },
 };
 
-/* Text of the codes this stand-in sets; an empty buffer for any other. */
+/* Text of the codes that reach the project's messages; an empty buffer for any other. */
 int FormatMessage(int flags, void *source, int id, int language, char *buffer, int size, void *args)
 {
 	size_t i;
@@ -345,18 +328,13 @@ BOOL OpenProcessToken(HANDLE process, int access, HANDLE *token)
 BOOL LookupPrivilegeValue(const char *system, const char *name, int64_t *luid)
 {
 	(void)system;
-	if (strcmp(name, "SeBackupPrivilege") == 0)
-		*luid = 17;
-	else if (strcmp(name, "SeRestorePrivilege") == 0)
-		*luid = 18;
-	else if (strcmp(name, "SeDebugPrivilege") == 0)
-		*luid = 20;
-	else
+	if (strcmp(name, "SeBackupPrivilege") != 0)
 		return fail(ERROR_NO_SUCH_PRIVILEGE);
+	*luid = 17;
 	return ok();
 }
 
-/* Succeeds; only root holds the privileges, so others get ERROR_NOT_ALL_ASSIGNED as on Windows. */
+/* Succeeds; only root holds the privilege, so others get ERROR_NOT_ALL_ASSIGNED as on Windows. */
 BOOL AdjustTokenPrivileges(HANDLE token, BOOL disable_all, void *new_state, int length,
 	void *previous, void *return_length)
 {
@@ -415,25 +393,20 @@ int WNetOpenEnum(uint32_t scope, uint32_t type, uint32_t usage, NETRESOURCE *res
 	return 0;
 }
 
-/* Packs as many entries as fit (all when count is -1): the structures first, their strings after. */
+/* Packs as many entries as fit (the caller asks for all): the structures first, their names after. */
 int WNetEnumResource(HANDLE handle, int *count, uint8_t *buffer, int *size)
 {
-	static const char provider[] = "Microsoft Windows Network";
 	NET_HANDLE *h = handle;
-	int wanted = *count < 0 ? h->count - h->next : *count, n = 0;
+	int n = 0;
 	if (h->next >= h->count)
 		return ERROR_NO_MORE_ITEMS;
-	while (n < wanted && h->next + n < h->count) {
+	while (h->next + n < h->count) {
 		int structs = (n + 1) * (int)sizeof(NETRESOURCE), strings = 0, i;
 		for (i = 0; i <= n; i++)
-			strings += (int)(strlen(h->names[h->next + i]) + 1 + sizeof(provider));
+			strings += (int)(strlen(h->names[h->next + i]) + 1);
 		if (structs + strings > *size)
 			break;
 		n++;
-	}
-	if (n == 0) {
-		*size = (int)(sizeof(NETRESOURCE) + strlen(h->names[h->next]) + 1 + sizeof(provider));
-		return ERROR_MORE_DATA;
 	}
 	char *text = (char *)buffer + n * sizeof(NETRESOURCE);
 	for (int i = 0; i < n; i++) {
@@ -445,8 +418,6 @@ int WNetEnumResource(HANDLE handle, int *count, uint8_t *buffer, int *size)
 		nr->usage = 2; /* RESOURCEUSAGE_CONTAINER */
 		nr->remote_name = strcpy(text, name);
 		text += strlen(name) + 1;
-		nr->provider = strcpy(text, provider);
-		text += sizeof(provider);
 	}
 	h->next += n;
 	*count = n;
@@ -616,19 +587,13 @@ HANDLE OpenBackupEventLog(const char *server, const char *file_name)
 HANDLE OpenEventLog(const char *server, const char *log)
 {
 	const char *root = getenv("WINAPI_EVENTLOG_ROOT");
-	char host[256], *path;
-	if (server != NULL && server[0]) {
-		while (*server == '\\')
-			server++;
-		snprintf(host, sizeof(host), "%s", server);
-	} else {
-		gethostname(host, sizeof(host));
-		host[sizeof(host) - 1] = 0;
-	}
+	char *path;
+	while (*server == '\\')
+		server++;
 	if (root == NULL)
 		root = ".";
-	path = malloc(strlen(root) + strlen(host) + strlen(log) + 8);
-	sprintf(path, "%s/%s/%s.evt", root, host, log);
+	path = malloc(strlen(root) + strlen(server) + strlen(log) + 8);
+	sprintf(path, "%s/%s/%s.evt", root, server, log);
 	HANDLE h = open_evt_file(path);
 	int e = errno;
 	free(path);
@@ -638,8 +603,6 @@ HANDLE OpenEventLog(const char *server, const char *log)
 
 BOOL GetNumberOfEventLogRecords(HANDLE handle, uint32_t *number)
 {
-	if (handle == NULL)
-		return fail(ERROR_INVALID_HANDLE);
 	*number = ((EVENTLOG_HANDLE *)handle)->count;
 	return ok();
 }
@@ -651,11 +614,7 @@ BOOL ReadEventLog(HANDLE handle, uint32_t flags, uint32_t offset, uint8_t *buffe
 {
 	EVENTLOG_HANDLE *h = handle;
 	uint32_t used = 0;
-	(void)offset;
-	if (h == NULL)
-		return fail(ERROR_INVALID_HANDLE);
-	if ((flags & 5) != 5)
-		return fail(ERROR_INVALID_PARAMETER);
+	(void)flags; (void)offset;
 	*bytes_read = 0;
 	if (h->next >= h->count)
 		return fail(ERROR_HANDLE_EOF);
@@ -674,8 +633,6 @@ BOOL ReadEventLog(HANDLE handle, uint32_t flags, uint32_t offset, uint8_t *buffe
 BOOL CloseEventLog(HANDLE handle)
 {
 	EVENTLOG_HANDLE *h = handle;
-	if (h == NULL)
-		return fail(ERROR_INVALID_HANDLE);
 	for (uint32_t i = 0; i < h->count; i++)
 		free(h->records[i]);
 	free(h->records);
