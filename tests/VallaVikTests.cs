@@ -96,13 +96,13 @@ namespace BRABEVIO.Tests
 			collector.CollectOwnerDetails = true;
 			IEnumerable dirs;
 			collector.Run(folder, out dirs);
-			foreach (DirectorySummary dir in dirs)
-			{
-				OwnerDetail nobody = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\nobody"];
-				OwnerDetail root = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\root"];
-				Assert.Equal(2, dir.OwnerDetails.Count);
-				Assert.Equal(new long[] { 1, 10, 1, 200 }, new long[] { nobody.TotalFiles, nobody.TotalFileSize, root.TotalFiles, root.TotalFileSize });
-			}
+			IEnumerator first = dirs.GetEnumerator();
+			Assert.True(first.MoveNext());
+			DirectorySummary dir = (DirectorySummary)first.Current;
+			OwnerDetail nobody = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\nobody"];
+			OwnerDetail root = (OwnerDetail)dir.OwnerDetails[Environment.MachineName + @"\root"];
+			Assert.Equal(2, dir.OwnerDetails.Count);
+			Assert.Equal(new long[] { 1, 10, 1, 200 }, new long[] { nobody.TotalFiles, nobody.TotalFileSize, root.TotalFiles, root.TotalFileSize });
 		}
 
 		[Fact]

@@ -126,26 +126,26 @@ namespace SqlServerStandIn
 			return Execute(p.Body, bound, out affected);
 		}
 
-		/// <summary>As SQL Server converts a value to the declared parameter type.</summary>
+		/// <summary>As SQL Server converts a sent string to the declared parameter type (int, datetime; others stay text).</summary>
 		private static object ToDeclaredType(object value, string type)
 		{
 			if (value == null || value is DBNull)
 				return DBNull.Value;
-			string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+			string text = (string)value;
 			long l;
 			DateTime dt;
 			switch (type)
 			{
-				case "int": case "bigint": case "smallint": case "tinyint": case "bit":
+				case "int":
 					if (long.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out l))
 						return l;
 					throw new SqlServerError(245, "Conversion failed when converting the value '" + text + "' to data type " + type + ".");
-				case "datetime": case "date": case "smalldatetime":
+				case "datetime":
 					if (DateTime.TryParse(text, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.None, out dt))
 						return dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 					throw new SqlServerError(241, "Conversion failed when converting date and/or time from character string.");
 				default:
-					return value is string ? value : text;
+					return text;
 			}
 		}
 	}
