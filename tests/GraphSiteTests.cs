@@ -60,6 +60,10 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void GraphReportDrawsABarChartWithDrillLinks()
 		{
+			string lost = new Browser().Get(_url + "graph.aspx");
+			Assert.Contains("window.parent.location='/secure/loginSecure.asp'", lost);
+			Assert.DoesNotContain("CostGraph", lost);
+
 			Browser b = LoggedIn(true);
 			string list = b.Get(_url + "graph.aspx");
 			Assert.Contains("<option value=\"CostGraph\">Cost by Account Code</option>", list);
@@ -93,6 +97,7 @@ namespace BRABEVIO.Tests
 			Assert.Equal(404, b.StatusCode);
 
 			// A bar drills to the next account level, then (no level left) to the account's rates.
+			Dictionary<string, string> first = bars;
 			bars = Bars(b.Get(bars["EAST"]));
 			Assert.Equal(new string[] { "EAST01", "EAST02" }, new List<string>(bars.Keys).ToArray());
 			string next = b.Get(bars["EAST01"]);
@@ -107,6 +112,16 @@ namespace BRABEVIO.Tests
 			Assert.True(areas.Count == 3, dates);
 			Assert.Equal(2024, DateTime.Parse(areas[2].Groups[1].Value).Year);
 			Assert.True(int.Parse(areas[2].Groups[2].Value) < int.Parse(areas[1].Groups[2].Value), dates);
+
+			// Another bar of the first chart still drills from that chart's report.
+			Assert.Equal(new string[] { "WEST01", "WEST02" }, new List<string>(Bars(b.Get(first["WEST"])).Keys).ToArray());
+
+			// A range without rows draws no bars; a date that is no date shows the message alone.
+			string empty = b.Submit(_url + "graph.aspx", options, With(CostParameters, "DateStart", "1/1/2030", "DateEnd", "1/2/2030", "Submit1", "Show Graph"));
+			Assert.True(empty.Contains("usemap='#CIMSBAR'") && !empty.Contains("Exception"), empty);
+			string typo = b.Submit(_url + "graph.aspx", options, With(CostParameters, "DateStart", "13/45/2024", "Submit1", "Show Graph"));
+			Assert.Contains("Conversion failed", typo);
+			Assert.DoesNotContain("at briberix.", typo);
 		}
 
 		[Fact]
@@ -133,6 +148,14 @@ namespace BRABEVIO.Tests
 			string rows = Regex.Replace(Regex.Replace(b.Get(cell.Groups[1].Value), "<span[^>]*>.*?</span>|<[^>]+>", " "), "\\s+", " ");
 			Assert.True(rows.Contains("EAST01 WPRTPRPC 2024-03-15 00:00:00 1,020.00 51.00"), rows.Substring(Math.Max(0, rows.IndexOf("Exception") - 100)));
 			Assert.Equal(3, Regex.Matches(rows, "EAST01 WPRTPRPC").Count);
+
+			// A row criterion: the cells sum the rows that meet it, and drill to those rows.
+			table = b.Submit(formUrl, form, With(CostParameters, "AccountLength", "6", "yaxis1", "AccountCode", "xaxis1", "RateCode", "xaxis2", "Cost",
+				"crTabFunction", "Sum", "criString", "Cost$$>$$20", "contentCriString", "", "Submit1", "Run Report"));
+			cell = Regex.Match(table, "<a href='([^']*&action=ctdrilldown&cond=[^']*)'>85</a>");
+			Assert.True(cell.Success, table);
+			rows = Regex.Replace(Regex.Replace(b.Get(cell.Groups[1].Value), "<span[^>]*>.*?</span>|<[^>]+>", " "), "\\s+", " ");
+			Assert.Equal(2, Regex.Matches(rows, "EAST01 WPRTPRPC").Count);
 		}
 
 		[Fact]
@@ -144,7 +167,7 @@ namespace BRABEVIO.Tests
 			Assert.True(day.Success, page);
 			string answer = b.Submit(_url + "cal.aspx?formName=DateStart", page, new Dictionary<string, string> { { "__EVENTTARGET", "Calendar1" }, { "__EVENTARGUMENT", day.Groups[1].Value } });
 			DateTime picked = new DateTime(2000, 1, 1).AddDays(int.Parse(day.Groups[1].Value));
-			Assert.True(answer.Contains("window.opener.Form1.DateStart.value = '" + picked.ToString("M/d/yyyy") + "';window.close();"), answer);
+			Assert.True(answer.Contains("window.opener.Form1['DateStart'].value = '" + picked.ToString("M/d/yyyy") + "';window.close();"), answer);
 		}
 	}
 }

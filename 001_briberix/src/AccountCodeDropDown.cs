@@ -35,7 +35,7 @@ namespace briberix
 			SqlCommand cmd = oconn.CreateCommand();
 			
 			cmd.CommandText	= sSQL;
-			cmd.Parameters.Add(new SqlParameter("@UserID", User.ID == null ? "" : User.ID));
+			cmd.Parameters.Add(new SqlParameter("@UserID", user.ID == null ? "" : user.ID));
 			SqlDataReader dr = cmd.ExecuteReader();
 			
 			while(dr.Read())
@@ -44,6 +44,7 @@ namespace briberix
 				
 				Select1.Items.Add(dr["AccountDescription"] + ", Length " + dr["AccountLength"]);
 			}			
+			dr.Close();
 		}
 		#region Web Form Designer generated code
 		override protected void OnInit(EventArgs e)

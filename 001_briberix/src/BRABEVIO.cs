@@ -77,6 +77,7 @@ namespace briberix
 		{
 			// Initialize the object.
 			Dispose();
+			m_disposed = false;
 
 			// Create the late bound object; where there is no COM activation, the class is taken by
 			// its full name from the assembly named after its library.
@@ -777,7 +778,7 @@ namespace briberix.BRABEVIOComponents
 		private void Calendar1_SelectionChanged(object sender, System.EventArgs e)
 		{
 			string w;
-			w = "<Script language='javascript'>window.opener.Form1." + Request.QueryString.Get("formName").ToString() + ".value = '" + Calendar1.SelectedDate.ToShortDateString() + "';window.close();</script>";
+			w = "<Script language='javascript'>window.opener.Form1['" + HttpUtility.JavaScriptStringEncode(Request.QueryString.Get("formName").ToString()) + "'].value = '" + Calendar1.SelectedDate.ToShortDateString() + "';window.close();</script>";
 			Response.Write(w);			
 		}
 	}
@@ -797,9 +798,9 @@ namespace briberix.BRABEVIOComponents
 				string[] thisField = postread[i].Split("$$".ToCharArray());
 				if(thisField.Length ==(3))
 				{
-					jsArray += "arrFields[" + sCount + "]='" + thisField[0] + "';\n";					
+					jsArray += "arrFields[" + sCount + "]='" + HttpUtility.JavaScriptStringEncode(thisField[0]) + "';\n";					
 					sCount++;
-					SpanOutput += "<span name='" + thisField[0] + "' id='" + thisField[0] + "' class='ssField' draggable='true' ondblclick='showCriWizard(this)' ATOMICSELECTION=true UNSELECTABLE=true criValue=' ' criEq='=' startLoc=' ' ctLoc='0' title='Click and drag to the proper location on the spreadsheet, or double click to add an equality'>" + thisField[2] + "</span><br>";
+					SpanOutput += "<span name='" + HttpUtility.HtmlEncode(thisField[0]) + "' id='" + HttpUtility.HtmlEncode(thisField[0]) + "' class='ssField' draggable='true' ondblclick='showCriWizard(this)' ATOMICSELECTION=true UNSELECTABLE=true criValue=' ' criEq='=' startLoc=' ' ctLoc='0' title='Click and drag to the proper location on the spreadsheet, or double click to add an equality'>" + HttpUtility.HtmlEncode(thisField[2]) + "</span><br>";
 				}
 			}
 		}

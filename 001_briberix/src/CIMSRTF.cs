@@ -21,6 +21,7 @@ namespace briberix
 		{
 			StreamReader reader = new StreamReader(templatePath);
 			string contents = reader.ReadToEnd();
+			reader.Close();
 			startPos = contents.IndexOf("<BRABEVIO");									
 			string strNewContents = contents.Substring(startPos,contents.Length - startPos);										
 		}

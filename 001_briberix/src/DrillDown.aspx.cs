@@ -151,7 +151,8 @@ namespace briberix
 				//Assume clicked on graph
 				else if (Request.QueryString["graph"] != null && showS == false)
 				{
-					id = excel.Save(Server.MapPath("data"),Request.QueryString.Get("id"));					
+					// the drilled report is saved apart, so the other bars of the chart still drill from theirs
+					id = excel.Save(Server.MapPath("data"));					
 
 					System.Web.UI.Control c = LoadControl("pieChart.ascx");
 					pieChart pc = (pieChart) c;
@@ -178,7 +179,7 @@ namespace briberix
 			}
 			catch (Exception e) 
 			{
-				Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>" + e.ToString() + "</span><br><br>");
+				Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>" + Server.HtmlEncode(e.Message) + "</span><br><br>");
 
 			}
 		}

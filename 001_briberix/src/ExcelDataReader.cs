@@ -164,7 +164,7 @@ namespace briberix
 					if(fld.GroupBy)
 						runRow[fld.TrueName] = "Run Total";
 					if(fld.Function)
-						runRow[fld.TrueName] = data.Tables[tableName].Compute( fld.strFunction + "(" + fld.TrueName + ")",fld.TrueName +  "> 0" ) ;
+						runRow[fld.TrueName] = data.Tables[tableName].Compute( fld.strFunction + "(" + fld.TrueName + ")","" ) ;
 					if(!fld.Function && !fld.GroupBy)
 						runRow[fld.TrueName] = 0;
 				}
@@ -244,7 +244,7 @@ namespace briberix
 					byte[] b = ae.GetBytes(filter);
 					String u = Convert.ToBase64String(b, 0, b.Length);
 
-					string link= "<a href='"  + Formatter.DrillDownLink + "&action=ctdrilldown&cond=" + u + "'>";
+					string link= "<a href='"  + Formatter.DrillDownLink + "&action=ctdrilldown&cond=" + HttpUtility.UrlEncode(u) + "'>";
 
 					try
 					{
@@ -343,7 +343,11 @@ namespace briberix
 				for (int i = 0; i < CurReader.FieldCount; i++)
 				{
 
-					export.Append(CurReader.GetValue(i).ToString().Trim());
+					// a value holding a comma, quote or line break is quoted, its quotes doubled
+					string val = CurReader.GetValue(i).ToString().Trim();
+					if(val.IndexOfAny(",\"\r\n".ToCharArray()) != -1)
+						val = "\"" + val.Replace("\"", "\"\"") + "\"";
+					export.Append(val);
 					if(i == CurReader.FieldCount-1)
 						export.Append("\n");
 					else

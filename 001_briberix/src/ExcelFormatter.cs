@@ -131,8 +131,15 @@ namespace briberix
 			FileStream file = File.Open(path + "\\" + id.ToString() + ".cxl",FileMode.Open,FileAccess.Read);
 			BinaryFormatter formatter = new BinaryFormatter();
 			formatter.Binder = new SavedReportBinder();
-			ExcelFormatter result = (ExcelFormatter)formatter.Deserialize(file);
-			file.Close();
+			ExcelFormatter result;
+			try
+			{
+				result = (ExcelFormatter)formatter.Deserialize(file);
+			}
+			finally
+			{
+				file.Close();
+			}
 
 			return result;
 		}

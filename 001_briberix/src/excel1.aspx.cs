@@ -66,6 +66,7 @@ namespace briberix
             if (web.Start(sessionID) != 1)
             {
                 Response.Write("<script language='javascript'>javascript:window.parent.location='/secure/loginSecure.asp'</script>");
+                Response.End();
             }
 
 			String fileLocation = System.Configuration.ConfigurationSettings.AppSettings.Get("spreadsheetlocation");
@@ -166,7 +167,7 @@ namespace briberix
 					i.Item.Cells[0].Style.Add("text-decoration","none");
 					i.Item.Cells[0].Attributes.Add("align","left");
 					i.Item.Cells[0].Style.Add("color","#00156C");
-					i.Item.Cells[0].Text = "<a href='" + Request.Url.GetLeftPart(UriPartial.Path).Replace("excel1.aspx", "DrillDown.aspx") + "?action=showDrillDown&id="+id+"&key="+i.Item.Cells[0].Text+"' style='text-decoration:none'><B>" + i.Item.Cells[0].Text + "</B></a>";
+					i.Item.Cells[0].Text = "<a href='" + Request.Url.GetLeftPart(UriPartial.Path).Replace("excel1.aspx", "DrillDown.aspx") + "?action=showDrillDown&id="+id+"&key="+HttpUtility.UrlEncode(i.Item.Cells[0].Text)+"' style='text-decoration:none'><B>" + i.Item.Cells[0].Text + "</B></a>";
 				}
 			}
 			
@@ -236,7 +237,7 @@ namespace briberix
 			{
 				wasThrough = true;
 				if(!debug)
-					Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>"+ e.ToString()+"</span><br><br>");
+					Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>"+ Server.HtmlEncode(e.Message)+"</span><br><br>");
 			}
 			if(!wasThrough)
 			{
@@ -332,6 +333,9 @@ namespace briberix
 						String folderName = Request.QueryString.Get("fname");
 						String root = System.Configuration.ConfigurationSettings.AppSettings.Get("spreadsheetlocation");
 						ssName = root + "\\"+ folderName+"\\"+ssName;
+						// a definition is read from inside the definitions folder only
+						if(!Path.GetFullPath(ssName.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(Path.GetFullPath(root.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar))
+							throw new HttpException(404, "No such spreadsheet definition");
 					}
 					else
 						ssName = Select1.Value;
@@ -420,8 +424,9 @@ namespace briberix
 					if(allCritieria[j] != null && allCritieria[j]!="")
 					{
 						String[] crit7 = allCritieria[j].Split("$$".ToCharArray());
-						if(crit7.Length ==5)					
-							excel.UserCrossTabCritera += "AND "+crit7[0]+crit7[2]+"'"+crit7[4].Replace("'", "''")+"' ";						
+						// the field must be one of the report's and the operator one of the comparisons
+						if(crit7.Length ==5 && excel.GetFieldByName(crit7[0]) != null && Array.IndexOf(new String[] {"=", "<>", "<", ">", "<=", ">="}, crit7[2]) != -1)
+							excel.UserCrossTabCritera += "AND "+excel.GetFieldByName(crit7[0]).TrueName+crit7[2]+"'"+crit7[4].Replace("'", "''")+"' ";						
 					}
 				}
 			}

@@ -38,10 +38,13 @@ namespace briberix
 			web = new BRABEVIOWebCommon();
 			if (Session["actionStep"]==null)
 				Session["actionStep"]="file";
-			if (Session["brabevio_session"]==null || web.Start(Session["brabevio_session"].ToString()) == 1 )
+			if (Session["brabevio_session"]!=null && web.Start(Session["brabevio_session"].ToString()) == 1 )
 			{}
 			else
+			{
 				Response.Write("<script language='javascript'>javascript:window.parent.location='/secure/loginSecure.asp'</script>");
+				Response.End();
+			}
 
 			DirectoryInfo dirInfo;
 			FileInfo[] fileInfoAry;
@@ -171,7 +174,7 @@ namespace briberix
 				catch (Exception err)
 				{
 					cancel=true;
-					Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>" + err.ToString() + "</span><br><br>");
+					Response.Write("<span style='color:red; font-size:11px; text-decoration:bold'>" + Server.HtmlEncode(err.Message) + "</span><br><br>");
 				}
 			if (!cancel)
 			{
@@ -183,7 +186,7 @@ namespace briberix
 			}
 			catch (Exception e) 
 			{ 
-				Response.Write(e.ToString());
+				Response.Write(Server.HtmlEncode(e.Message));
 			}
 			}
 			else

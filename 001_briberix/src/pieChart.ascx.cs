@@ -36,7 +36,7 @@ namespace briberix
 
 			for (i=0; i<ds.Table.Rows.Count; i++)
 			{
-				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0")
+				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0" && ds.Table.Rows[i][dataColumnName]!= DBNull.Value)
 				{
 					int barHeight = Convert.ToInt32(ds.Table.Rows[i][dataColumnName]);
 
@@ -50,7 +50,7 @@ namespace briberix
 			{
 				double barMult = Convert.ToDouble((height-bottomMargin)) / Convert.ToDouble(maxBarHeight);  //height=120;  tallest bar=80 , 
 				//actual height of height-bottomMargin
-				double barSpacePx = (width - rightMargin)/barCount;
+				double barSpacePx = (width - rightMargin - intBottomSpace)/barCount;
 				double barThicknessPx= 0.5*barSpacePx;  //.5 of the barspace pixels should be barthickness
 
 				if (barThicknessPx < 1)
@@ -69,15 +69,15 @@ namespace briberix
 				SolidBrush brush = new SolidBrush(Color.BlanchedAlmond);
 				Pen pen = new Pen(brush);
 				SolidBrush labelBrush = new SolidBrush(Color.Bisque);
-				double barHeightMult = ((height) - bottomMargin)/barGridLines;
-				double barHeight = maxBarHeight/ barGridLines;
+				double barHeightMult = ((height) - bottomMargin)/(double)barGridLines;
+				double barHeight = maxBarHeight/ (double)barGridLines;
 				int barLine=0;
 
 				for (double curHeight=height; curHeight > bottomMargin; curHeight -= barHeightMult, barLine++ )
 				{
 					Font barFont = new Font("Arial", 7);
 					double barValue = barHeight * barLine;
-					gr.DrawString(barValue.ToString(),barFont, Brushes.Brown, new PointF(5, (int)curHeight));
+					gr.DrawString(barValue.ToString("0.##"),barFont, Brushes.Brown, new PointF(5, (int)curHeight));
 					PointF s = new PointF(10, (int)curHeight);
 					PointF e = new PointF(width-10, (int)curHeight);
 					gr.DrawLine(pen, s, e);
@@ -85,7 +85,7 @@ namespace briberix
 
 				for (i=0; i<ds.Table.Rows.Count; i++)
 				{
-					if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0" && ds.Table.Rows[i][dataColumnName]!= null)
+					if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0" && ds.Table.Rows[i][dataColumnName]!= DBNull.Value)
 					{
 						int curHeight = (int)(barMult * Convert.ToDouble(ds.Table.Rows[i][dataColumnName]));
 						if (curHeight > 0)
@@ -110,9 +110,12 @@ namespace briberix
 				System.IO.FileStream myFile = new System.IO.FileStream(Server.MapPath( imgGuid + ".jpg"), System.IO.FileMode.Create);
 				bm.Save(myFile, System.Drawing.Imaging.ImageFormat.Jpeg);
 				myFile.Close();
+				gr.Dispose();
 			}
+			bm.Dispose();
 			Response.Write("<img src='BRABEVIOImage.aspx?img=" + imgGuid + "' usemap='#CIMSBAR' border='0'>"); //no cache
-			createBarchartMap(tableName, dataColumnName, labelColumnName, keyColumnName, title, width, height, ds, id, userID, level);
+			if (barCount!=0)
+				createBarchartMap(tableName, dataColumnName, labelColumnName, keyColumnName, title, width, height, ds, id, userID, level);
 			
 			
 		}
@@ -132,7 +135,7 @@ namespace briberix
 
 			for (i=0; i<ds.Table.Rows.Count; i++)
 			{
-				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0")
+				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0" && ds.Table.Rows[i][dataColumnName]!= DBNull.Value)
 				{
 					int barHeight = Convert.ToInt32(ds.Table.Rows[i][dataColumnName]);
 
@@ -143,7 +146,7 @@ namespace briberix
 			}
 
 			double barMult = Convert.ToDouble((height-bottomMargin)) / Convert.ToDouble(maxBarHeight);  //height=120;  tallest bar=80 , 
-			int barSpacePx = (width - rightMargin)/barCount;
+			int barSpacePx = (width - rightMargin - intBottomSpace)/barCount;
 
 			int barThicknessPx= (int)(0.5*barSpacePx);  //.5 of the barspace pixels should be barthickness
 
@@ -153,7 +156,7 @@ namespace briberix
 
 			for (i=0; i<ds.Table.Rows.Count; i++)
 			{
-				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total")
+				if (ds.Table.Rows[i][labelColumnName].ToString() !="Run Total" && ds.Table.Rows[i][labelColumnName].ToString().Trim()!="0" && ds.Table.Rows[i][dataColumnName]!= DBNull.Value)
 				{
 
 					int curHeight = (int)(barMult * Convert.ToDouble(ds.Table.Rows[i][dataColumnName]));
@@ -162,15 +165,15 @@ namespace briberix
 						string url = "";
 
 						if (level != barGridLines)
-							url = Request.Url.GetLeftPart(System.UriPartial.Path).Replace("graph.aspx","DrillDown.aspx") + "?action=showDrillDown&id=" + id + "&key=" + ds.Table.Rows[i][keyColumnName].ToString().Trim() + "&graph=true&drillCol=" + keyColumnName + "&uid=" + userID+ "&glevel=" + level; 
+							url = Request.Url.GetLeftPart(System.UriPartial.Path).Replace("graph.aspx","DrillDown.aspx") + "?action=showDrillDown&id=" + id + "&key=" + System.Web.HttpUtility.UrlEncode(ds.Table.Rows[i][keyColumnName].ToString().Trim()) + "&graph=true&drillCol=" + keyColumnName + "&uid=" + System.Web.HttpUtility.UrlEncode(userID)+ "&glevel=" + level; 
 						else
 							url = Request.Url.ToString();
 
 						xmlOut = xmlOut + "<area alt='" + 
-							ds.Table.Rows[i][labelColumnName].ToString().Trim() + 
+							Server.HtmlEncode(ds.Table.Rows[i][labelColumnName].ToString().Trim()) + 
 							"' title='" + 
-							ds.Table.Rows[i][labelColumnName].ToString().Trim() +
-							"' shape='rect' href='" + url+ "' coords='" +
+							Server.HtmlEncode(ds.Table.Rows[i][labelColumnName].ToString().Trim()) +
+							"' shape='rect' href='" + Server.HtmlEncode(url)+ "' coords='" +
 							(i * barThicknessMult+intBottomSpace).ToString() + 
 							"," + (height - curHeight).ToString() + 
 							"," + (i * barThicknessMult + barThicknessPx+intBottomSpace).ToString() + 
