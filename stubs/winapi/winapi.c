@@ -104,7 +104,7 @@ typedef struct {
 	uint32_t attributes;
 	uint32_t creation_low, creation_high, access_low, access_high, write_low, write_high;
 	uint32_t size_high, size_low, reserved0, reserved1;
-	char name[256];
+	char name[260];
 	char alternate[14];
 } FIND_DATA; /* as Win32FindFirst.FindData marshals on Mono: strings are bytes */
 #pragma pack(pop)

@@ -62,7 +62,7 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 
 
 			// The list is built once, and later calls return the same list without searching
-			// again. A null DirectoryName returns null.
+			// again; a search that failed is made again. A null DirectoryName returns null.
 			if (_dirList == null && _directoryName != null)
 			{
 				_dirList = new ArrayList();
@@ -146,9 +146,14 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 
 					} while ( Win32FindFirst.FindNextFile(handle, findFileData));
 
+					// the search ends when no files are left; any other error is reported
+					if ( Marshal.GetLastWin32Error() != Win32FindFirst.ERROR_NO_MORE_FILES )
+						throw( new Exception("FindNextFile failed in DirectoryEnumeratorAPI: " + 
+							_directoryName + ", Win32 rc=" + Marshal.GetLastWin32Error().ToString()));
 				}
 				catch ( Exception e )
 				{
+					_dirList = null;
 					throw (e);
 				}
 				finally

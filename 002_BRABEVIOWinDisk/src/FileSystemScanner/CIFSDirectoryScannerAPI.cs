@@ -209,6 +209,10 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 					}
 				} while ( Win32FindFirst.FindNextFile( handle, findFileData ));
 
+				// the search ends when no files are left; any other error is reported
+				if ( Marshal.GetLastWin32Error() != Win32FindFirst.ERROR_NO_MORE_FILES )
+					throw( new Exception("FindNextFile failed in DirectoryScannerAPI: " + 
+						_dirSummary.DirectoryName + ", Win32 rc=" + Marshal.GetLastWin32Error().ToString()));
 			}
 			catch ( Exception e )
 			{

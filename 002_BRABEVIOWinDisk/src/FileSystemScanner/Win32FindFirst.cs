@@ -21,6 +21,7 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 		public const uint ERROR_NO_SYSTEM_RESOURCES			= 0x000005AA	;
 		public const uint ERROR_ENVVAR_NOT_FOUND			= 0x000000CB	;
 		public const uint ERROR_ACCESS_DENIED				= 0x00000005	;
+		public const uint ERROR_NO_MORE_FILES				= 0x00000012	;
 
 		public const uint FIND_FIRST_EX_CASE_SENSITIVE      = 0x00000001	;
 
@@ -124,7 +125,7 @@ namespace BRABEVIO.WinDisk.FileSystemScanner
 			/// Field order and sizes mirror the native find-data record and must not be rearranged.
 			/// The string is read from the fixed-size character buffer up to its terminator.
 			/// </summary>
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)] 
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)] 
 			public string fileName = null;
 
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=14)] 

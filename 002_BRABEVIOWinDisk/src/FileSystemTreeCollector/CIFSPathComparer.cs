@@ -23,9 +23,9 @@ namespace BRABEVIO.WinDisk.FileSystemTreeCollector
 			string lhsStr = ((DirectorySummary)lhs).DirectoryName + @"\";
 			string rhsStr = ((DirectorySummary)rhs).DirectoryName + @"\";
 			// Appending a backslash before comparing makes "c:\my files\" sort before
-			// "c:\myfiles\" only as far as string.Compare orders space before 'f'; it keeps each
-			// parent ahead of its children.
-			return string.Compare(lhsStr, rhsStr);
+			// "c:\myfiles\", as the ordinal order puts space before 'f'; it keeps each parent
+			// ahead of its children, and them together.
+			return string.Compare(lhsStr, rhsStr, StringComparison.Ordinal);
 		}
 	}
 }

@@ -71,8 +71,9 @@ namespace VallaVik
 					if (pathToScan == null || pathToScan.Length == 0)
 						throw new System.ArgumentException("Path to scan not specified.");
 
-					// remove slashes that may impede directory correlation via remote APIs.
-					if (pathToScan.EndsWith(@"\"))
+					// remove slashes that may impede directory correlation via remote APIs; a drive
+					// root keeps its slash, as C: alone is the drive's current folder.
+					if (pathToScan.EndsWith(@"\") && !pathToScan.EndsWith(@":\"))
 						pathToScan = pathToScan.Substring(0, pathToScan.Length - 1);
 
 					// set optional values...
@@ -234,7 +235,8 @@ namespace VallaVik
 						catch(Exception ex)
 						{
 							// Rethrowing ends the loop over instances; remaining paths and
-							// instances are not run.
+							// instances are not run. The records logged so far are written out.
+							logger.Dispose();
 							throw ex;
 						}
 					}
