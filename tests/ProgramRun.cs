@@ -23,6 +23,12 @@ namespace BRABEVIO.Tests
 
 		public static string Run(string exeName, bool withWinApi, params string[] args)
 		{
+			return RunIn(null, exeName, withWinApi, args);
+		}
+
+		/// <summary>Runs the program in the time zone TZ names (null: this machine's).</summary>
+		public static string RunIn(string timeZone, string exeName, bool withWinApi, params string[] args)
+		{
 			string exe = Path.Combine(AppContext.BaseDirectory, exeName);
 			string command = "mono";
 			string arguments = Quote(exe);
@@ -38,6 +44,8 @@ namespace BRABEVIO.Tests
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			if (timeZone != null)
+				psi.EnvironmentVariables["TZ"] = timeZone;
 			using (Process p = Process.Start(psi))
 			{
 				System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();

@@ -92,6 +92,10 @@ namespace BRABEVIO.Tests
 			Assert.Contains("Found 4 print entries; 3 met date range criteria and were logged.", output);
 			Assert.Equal(2, Records(folder, "F3").Length);
 
+			// The log's UTC times are recorded in the machine's time zone, 9 hours ahead in Tokyo.
+			ProgramRun.RunIn("Asia/Tokyo", "SelveDex.exe", true, ProgramRun.CollectorsFile(folder, "SelveDex", "LogDate=20240115", "Feed=F5", "OutputFolder=" + folder, @"LogSource=\\HOST1", "LogType=SERVER", "EventType=PRINT"), "SelveDex");
+			Assert.StartsWith("EvtPrt,20240115,20240115,18:00:00,18:00:00,,6,Feed,F5,UserName,alice,", Records(folder, "F5")[1]);
+
 			output = Run(folder, "LogDate=20240115", "Feed=F3", "OutputFolder=" + folder, "LogSource=HOST2", "LogType=SERVER", "EventType=PRINT");
 			Assert.Contains(@"Error: Unable to open 'System' log on \\HOST2: ", output);
 		}

@@ -363,7 +363,7 @@ namespace SelveDex.EventEntryHandlers
 									lineOut.Append("-");						lineOut.Append(_logFileFieldDelimiter);	//Page Print Quality
 									lineOut.Append("-");						lineOut.Append(_logFileFieldDelimiter);	//Paper Source
 									lineOut.Append("-");						lineOut.Append(_logFileFieldDelimiter);	//Paper Size
-									lineOut.Append("-");						lineOut.Append(_logFileFieldDelimiter);	//Color Output
+									lineOut.Append("-");						//Color Output
 
 									writer.WriteLine(lineOut.ToString());
 									writer.Close();

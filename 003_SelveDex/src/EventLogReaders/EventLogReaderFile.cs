@@ -18,7 +18,7 @@ namespace SelveDex.EventLogReaders
         private string _sourceName = null;
         private event EventLogReadProgressDelegate _evtReadProgress = null;
         private uint _bufferSize = 4096;  //Default buffer size is 4K
-        private readonly static System.DateTime EventDateOrigin = new DateTime(1970,1,1);
+        private readonly static System.DateTime EventDateOrigin = new DateTime(1970,1,1,0,0,0,DateTimeKind.Utc);
 
         #endregion
 
@@ -114,8 +114,7 @@ namespace SelveDex.EventLogReaders
                     {
                         int lastError = Marshal.GetLastWin32Error();
 
-                        // Any other error leaves the buffer unchanged and the same read is
-                        // retried.
+                        // Any other error ends the read.
                         if (lastError == Win32API.ERROR_HANDLE_EOF)
                         {
                             /* No more entries. */
@@ -130,6 +129,10 @@ namespace SelveDex.EventLogReaders
                             // the old size.
                             buffer = Marshal.AllocCoTaskMem((int)minBytesNeeded);
                             readBufferSize = minBytesNeeded;
+                        }
+                        else
+                        {
+                            throw new Exception("There was a problem reading the event log file " + this._sourceName + ", error #" + lastError + ": " + Win32API.Win32MessageFromRC(lastError));
                         }
                     }
             
@@ -179,8 +182,8 @@ namespace SelveDex.EventLogReaders
                             logEntry.EventID = (int)(logRecord.eventId & 0xffff);
                             // Record times are seconds since 1970-01-01; 86400 gives 1970-01-02
                             // 00:00. No time-zone conversion is done.
-                            logEntry.TimeGenerated = EventDateOrigin + new System.TimeSpan(logRecord.timeGenerated * System.TimeSpan.TicksPerSecond);
-                            logEntry.TimeWritten = EventDateOrigin + new System.TimeSpan(logRecord.timeWritten * System.TimeSpan.TicksPerSecond);
+                            logEntry.TimeGenerated = (EventDateOrigin + new System.TimeSpan(logRecord.timeGenerated * System.TimeSpan.TicksPerSecond)).ToLocalTime();
+                            logEntry.TimeWritten = (EventDateOrigin + new System.TimeSpan(logRecord.timeWritten * System.TimeSpan.TicksPerSecond)).ToLocalTime();
                             /* Next is sources name. */
                             IntPtr ptrSource = new IntPtr(ptrBuff.ToInt64() + 
                                                Marshal.SizeOf(logRecord));

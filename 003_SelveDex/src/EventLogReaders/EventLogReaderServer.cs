@@ -18,9 +18,8 @@ namespace SelveDex.EventLogReaders
         #region IEventLogReader Implementations
 
         /// <summary>
-        /// Reads every entry through System.Diagnostics.EventLog, then sorts by date. The list is
-        /// created first, so a failure part way through leaves a partial list that Entries will not
-        /// read again.
+        /// Reads every entry through System.Diagnostics.EventLog, then sorts by date. A failure part
+        /// way through drops the partial list, so Entries reads the log again.
         /// </summary>
         private void PopulateEntries()
         {
@@ -31,8 +30,8 @@ namespace SelveDex.EventLogReaders
             {
                 EventLog logManager = new EventLog();
 
-                // An unset machine name is passed straight to EventLog as null.
-                logManager.MachineName = _machineName;
+                // An unset machine name reads this machine's log.
+                logManager.MachineName = _machineName == null ? "." : _machineName;
                 logManager.Log = _sourceName;
 
                 EventLogItem evtEntry;
@@ -77,11 +76,13 @@ namespace SelveDex.EventLogReaders
                         throw ex;
                     }
                 }
+                logManager.Dispose();
 
                 this._logEntries.OrderByDate();
             }
             catch (Exception ex)
             {
+                this._logEntries = null;
                 throw ex;
             }
         }

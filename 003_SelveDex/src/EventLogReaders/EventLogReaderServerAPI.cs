@@ -18,7 +18,7 @@ namespace SelveDex.EventLogReaders
 
         // this is the origin date for .NET's DateTime class... it is used to compute the local 
         // date/time of an event in a Win32 event, which gives us the time in seconds since 1970
-        private static DateTime EventDateOrigin = new DateTime(1970, 1, 1);
+        private static DateTime EventDateOrigin = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         // need to have one of these hanging out for the API calls
         private uint _bufferSize = BUFFERSIZE_INITIAL;
@@ -186,10 +186,10 @@ namespace SelveDex.EventLogReaders
                         logEntry.EventID = (int)readBufferMap.eventId & 0xFFFF;
 
                         //dates/times are stored in seconds since 1970, need to do the mutliplication to convert them into 100 nanosecond ticks for the DateTime type
-                        logEntry.TimeGenerated = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeGenerated * 10000000L));
-                        // The seconds-since-1970 values are added to an origin of unspecified
-                        // kind. For example, 86400 gives 2 January 1970 00:00.
-                        logEntry.TimeWritten = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeWritten * 10000000L));
+                        logEntry.TimeGenerated = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeGenerated * 10000000L)).ToLocalTime();
+                        // The seconds-since-1970 values count from midnight UTC and are given in
+                        // local time. For example, 86400 gives 2 January 1970 00:00 UTC.
+                        logEntry.TimeWritten = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeWritten * 10000000L)).ToLocalTime();
 
                         //the record continues with a string containing the source name in 1 byte characters
                         IntPtr stringPosition = readBufferPosition + Marshal.SizeOf(readBufferMap);

@@ -148,7 +148,7 @@ internal class PrintLoggerDetail : IPrintLogger, IDisposable
 			strCSRLine.Append( _logFileFieldDelimiter );
 			strCSRLine.Append( "-" );														// SubmitDateTime
 			strCSRLine.Append( _logFileFieldDelimiter );
-			strCSRLine.Append( eventItem.TimeGenerated.ToString( "yyyyMMdd hh:mm:ss" ) );	// CompleteDateTime
+			strCSRLine.Append( eventItem.TimeGenerated.ToString( "yyyyMMdd HH:mm:ss" ) );	// CompleteDateTime
 			strCSRLine.Append( _logFileFieldDelimiter );
 			// These seven placeholders fill DuplexType through ColorOutput in header order, so
 			// fields must be added or removed in the same position in both places.
@@ -165,7 +165,6 @@ internal class PrintLoggerDetail : IPrintLogger, IDisposable
 			strCSRLine.Append( "-" );
 			strCSRLine.Append( _logFileFieldDelimiter );
 			strCSRLine.Append( "-" );
-			strCSRLine.Append( _logFileFieldDelimiter );
 			streamOutput.WriteLine( strCSRLine.ToString() );
 
 			// The file is opened and closed for every event, so nothing stays open between calls
@@ -338,7 +337,7 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 		{
 			throw new Exception( "Bad print job size reported on printer '" + eventItem.ReplacementStrings[3]
 				+ "', job number " + eventItem.ReplacementStrings[0] + " - '" + eventItem.ReplacementStrings[1]
-				+ "' on " + eventItem.TimeWritten.ToString( "yyyyMMdd hh:mm:ss" ) + ".  Record skipped." );
+				+ "' on " + eventItem.TimeWritten.ToString( "yyyyMMdd HH:mm:ss" ) + ".  Record skipped." );
 		}
 
 		// add printer page count
@@ -355,7 +354,7 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 		{
 			throw new Exception( "Bad page count reported on printer '" + eventItem.ReplacementStrings[3]
 				+ "', job number " + eventItem.ReplacementStrings[0] + " - '" + eventItem.ReplacementStrings[1]
-				+ "' on " + eventItem.TimeWritten.ToString( "yyyyMMdd hh:mm:ss." ) + ".  Record skipped." );
+				+ "' on " + eventItem.TimeWritten.ToString( "yyyyMMdd HH:mm:ss." ) + ".  Record skipped." );
 		}
 
 		_csrWriter.WriteCSRRecord( _csrRecord );	// write CSR record
@@ -500,7 +499,7 @@ internal class UPSLoggerResource : IUPSLogger, IDisposable
 		// When both times are equal this gives a 1-second event. A 90.5-second outage is recorded
 		// as 90.5, since TotalSeconds keeps fractions.
 		if( powerEventElapsedTime.TotalSeconds <= 0 )
-			powerEventElapsedTime = powerEventElapsedTime.Add( new TimeSpan( 0, 0, 1 ) );	// make sure power event is 1 second or greater
+			powerEventElapsedTime = new TimeSpan( 0, 0, 1 );	// make sure power event is 1 second or greater
 		_csrRecord.Resources.Add( new CSRResource( "EVTUPSBT" , (decimal)powerEventElapsedTime.TotalSeconds ) );	// power event elapsed time
 		_csrRecord.Resources.Add( new CSRResource( "EVTUPSCT" , 1M ) );		// power event count
 
