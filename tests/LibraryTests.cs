@@ -23,7 +23,7 @@ namespace BRABEVIO.Tests
 			object[][] expected = new object[][]
 			{
 				new object[] { "RNDATE", today, today },
-				new object[] { "**curday", today.AddDays(-1), today },
+				new object[] { "**curday", today, today },
 				new object[] { "PREDAY", today.AddDays(-1), today.AddDays(-1) },
 				new object[] { "CURWEK", sunday, sunday.AddDays(6) },
 				new object[] { "**PREWEK", sunday.AddDays(-7), sunday.AddDays(-1) },
@@ -140,6 +140,9 @@ namespace BRABEVIO.Tests
 			Assert.Equal(new string[] { "ORG.UNIT", "Sample, Test User's Shop", "24", "" }, byChar);
 			string[] byRegEx = (string[])new CSVParserRegEx().ParseLine(line);
 			Assert.Equal(new string[] { "\"ORG.UNIT\"", "\"Sample, Test User's Shop\"", "24", "" }, byRegEx);
+			CSVParserRegEx semicolons = new CSVParserRegEx();
+			semicolons.FieldDelimiter = ';';
+			Assert.Equal(new string[] { "a,b", "\"c;d\"", "e" }, (string[])semicolons.ParseLine("a,b;\"c;d\";e"));
 		}
 
 		[Fact]

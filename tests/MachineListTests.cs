@@ -12,16 +12,16 @@ namespace BRABEVIO.Tests
 	public class MachineListTests
 	{
 		[Fact]
-		public void Win32ListHasEveryMachineOfTheNetwork()
+		public void Win32ListHasTheMachinesOfTheDomain()
 		{
 			string file = Path.Combine(ProgramRun.NewFolder("net"), "network.txt");
 			File.WriteAllText(file, "CIMSLAB\\HOST1\nCIMSLAB\\HOST2\nOTHER\\HOST3\n");
 			Environment.SetEnvironmentVariable("WINAPI_NETWORK", file);
 			DomainMachineNameListWin32 list = new DomainMachineNameListWin32();
 			list.RefreshList();
-			System.Collections.IList names = list;
-			Assert.Equal(3, list.Count);
-			Assert.True(names.Contains(@"\\HOST1") && names.Contains(@"\\HOST2") && names.Contains(@"\\HOST3"));
+			Assert.Equal(new object[] { @"\\HOST1", @"\\HOST2" }, new System.Collections.ArrayList(list).ToArray());
+			list.RefreshList("other");
+			Assert.Equal(new object[] { @"\\HOST3" }, new System.Collections.ArrayList(list).ToArray());
 
 			// The ADSI list asks Mono's System.DirectoryServices for WinNT://, which it lacks.
 			Assert.ThrowsAny<Exception>(() => new DomainMachineNameListADSI().RefreshList("CIMSLAB"));

@@ -83,8 +83,8 @@ namespace BRABEVIO.Common.Date
                     return todayStart;
                 case "**CURDAY":
                 case "CURDAY":
-                    //Yesterday, start at 00:00:00
-                    return todayStart.AddDays(-1);
+                    //today, start at 00:00:00
+                    return todayStart;
                 case "**CURWEK":
                 case "CURWEK":
                     //most recent Sunday, start at 00:00:00

@@ -117,6 +117,8 @@ namespace BRABEVIO.Common.IO
 					}
 					return levelCount;
 				}
+				// \\host\ alone is a host as well
+				return 0;
 			}
 
 			// Worst case - a filename node, partial pathname fragment, relative path to it 

@@ -137,8 +137,7 @@ namespace BRABEVIO.Common.MachineList
 
 		public void RefreshList() 
 		{
-			// With no argument the domain name "CIMSLAB" is used, but the Win32 enumeration never
-			// reads domainName.
+			// With no argument the domain name "CIMSLAB" is used.
 			RefreshList("CIMSLAB");
 		}
 
@@ -228,7 +227,8 @@ namespace BRABEVIO.Common.MachineList
 								{
 									this.Add(nr.RemoteName);
 								} 
-								else 
+								// Only the named domain of the domains is entered.
+								else if (nr.dwDisplayType != Win32API.RESOURCEDISPLAYTYPE_DOMAIN || String.Compare(nr.RemoteName, domainName, true) == 0)
 								{
 									// Container - enumerate over sub network
 									nrStack.Push(nr);

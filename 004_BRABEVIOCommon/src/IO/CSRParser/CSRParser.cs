@@ -424,9 +424,8 @@ namespace BRABEVIO.Common.IO.CSRParser
 		// RETURN: new copy of this object. 
 		public Object Clone() 
 		{
-			// Precision is not copied, so a clone reverts to -1 and the writer will not restore
-			// trailing decimal zeros for it.
-			CSRResource newCsrResource = new CSRResource(RateCode, Value);
+			// Precision is copied, so the writer restores the clone's trailing decimal zeros too.
+			CSRResource newCsrResource = new CSRResource(RateCode, Value, Precision);
 			return newCsrResource;
 		}
 		#endregion
@@ -606,6 +605,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 			catch 
 			{
 				Console.WriteLine("Unable to open output file...");
+				tstFileRead.FileClose();
 				return;
 			}
 

@@ -138,9 +138,8 @@ namespace BRABEVIO.Common.IO.CSVParser
 		private void ConfigurePattern() 
 		{
 			// Matches a delimiter only when an even number of qualifiers follows it, that is,
-			// outside quotes; the pattern is built once, so later property changes do not affect
-			// it.
-			_regEx = new Regex(_fieldDelimiter + "(?=(" + "[^" + _textQualifier + "]*" + _textQualifier  + "[^" + _textQualifier + "]*" + _textQualifier  + ")*(?![^" + _textQualifier + "]*" + _textQualifier  + "))"); 
+			// outside quotes; the pattern is built again when either character changes.
+			_regEx = new Regex(Regex.Escape(_fieldDelimiter.ToString()) + "(?=(" + "[^" + _textQualifier + "]*" + _textQualifier  + "[^" + _textQualifier + "]*" + _textQualifier  + ")*(?![^" + _textQualifier + "]*" + _textQualifier  + "))"); 
 		}
 		#endregion 
 
@@ -148,12 +147,12 @@ namespace BRABEVIO.Common.IO.CSVParser
 		public char FieldDelimiter 
 		{
 			get { return _fieldDelimiter; }
-			set { _fieldDelimiter = value; }
+			set { _fieldDelimiter = value; ConfigurePattern(); }
 		}
 		public char TextQualifier
 		{
 			get { return _textQualifier; }
-			set { _textQualifier = value; }
+			set { _textQualifier = value; ConfigurePattern(); }
 		}
 		#endregion Properties
 
