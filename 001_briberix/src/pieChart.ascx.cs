@@ -165,7 +165,7 @@ namespace briberix
 						string url = "";
 
 						if (level != barGridLines)
-							url = Request.Url.GetLeftPart(System.UriPartial.Path).Replace("graph.aspx","DrillDown.aspx") + "?action=showDrillDown&id=" + id + "&key=" + System.Web.HttpUtility.UrlEncode(ds.Table.Rows[i][keyColumnName].ToString().Trim()) + "&graph=true&drillCol=" + keyColumnName + "&uid=" + System.Web.HttpUtility.UrlEncode(userID)+ "&glevel=" + level; 
+							url = Request.Url.GetLeftPart(System.UriPartial.Path).Replace("graph.aspx","DrillDown.aspx") + "?action=showDrillDown&id=" + id + "&key=" + Server.UrlEncode(ds.Table.Rows[i][keyColumnName].ToString().Trim()) + "&graph=true&drillCol=" + keyColumnName + "&uid=" + Server.UrlEncode(userID)+ "&glevel=" + level; 
 						else
 							url = Request.Url.ToString();
 

@@ -227,7 +227,7 @@ namespace BRABEVIO.Common.MachineList
 								{
 									this.Add(nr.RemoteName);
 								} 
-								// Only the named domain of the domains is entered.
+								// Of the domains, only the named one is entered.
 								else if (nr.dwDisplayType != Win32API.RESOURCEDISPLAYTYPE_DOMAIN || String.Compare(nr.RemoteName, domainName, true) == 0)
 								{
 									// Container - enumerate over sub network
