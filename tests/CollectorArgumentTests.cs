@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs L1-L3: collector arguments from the command line and from XML, usage text.</summary>
+	/// <summary>Collector arguments from the command line and from XML, usage text.</summary>
 	public class CollectorArgumentTests
 	{
 		private class TestCollector : CollectorBase
@@ -16,7 +16,7 @@ namespace BRABEVIO.Tests
 		public void CommandLineGivesOneParameterSetAndCreatesTheFeedFolder()
 		{
 			// The command line upper-cases the output folder, so it is a relative upper-case name.
-			string folder = @".\L1OUT" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+			string folder = @".\OUT" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
 			Directory.CreateDirectory(folder.Substring(2));
 			CollectorParametersCollection cpc = new TestCollector().GetStandardArguments(
 				new string[] { "20240229", "discard", "self", folder, "extra0", "extra1" });

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs L4-L9: date keywords, CSR read/write/analyze, CSV parsers, path depth.</summary>
+	/// <summary>Date keywords, CSR read/write/analyze, CSV parsers, path depth.</summary>
 	public class LibraryTests
 	{
 		private const string Example = "S390DB2,20011029,,20:40:47,,2,10,Account_Code,USRA001,Start_Date,2001302,Shift,2,System_ID,PT71,Work_ID,PROD,DB2_System_ID,PT71,Connection_Name,SERVER,Plan_name,DISTSERV,Authorization_ID,USRA001,Correlation_ID,Program,08,ZZ33,425,ZZ35,2983,ZZ36,58229,ZZ32,135.39,ZZ34,211.5,ZZ37,101.68,ZZ38,123.02,Num_Rcds,425";

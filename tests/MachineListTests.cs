@@ -6,7 +6,7 @@ using Xunit;
 namespace BRABEVIO.Tests
 {
 	/// <summary>
-	/// Job L10: the Win32 machine list over the stand-in network (WINAPI_NETWORK); the test run
+	/// The Win32 machine list over the stand-in network (WINAPI_NETWORK); the test run
 	/// itself goes through stubs/winapi/run, as the README's test command does.
 	/// </summary>
 	public class MachineListTests

@@ -34,12 +34,12 @@ namespace BRABEVIO.Common.Collectors
 			cp.Name = Process.GetCurrentProcess().ProcessName;
 
 			//parse logfile date param
-			if (BRABEVIODate.IsValidKeyword(cmdLineArgs[0].ToString()))
+			if (BRABEVIODate.IsValidKeyword(cmdLineArgs[0]))
 			{
 				//we're rocking from standard-time to standard-time.
 				DateTime dateStart;
 				DateTime dateEnd;
-				BRABEVIODate.GetDateRangeFromKeyword(cmdLineArgs[0].ToString(), out dateStart, out dateEnd);
+				BRABEVIODate.GetDateRangeFromKeyword(cmdLineArgs[0], out dateStart, out dateEnd);
 				cp.DateStart = dateStart;
 				cp.DateEnd = dateEnd;
 				// The file date is the range end, so PREWEK names the log after last week's
@@ -61,7 +61,7 @@ namespace BRABEVIO.Common.Collectors
 				{
 					throw new ArgumentException("'" + cmdLineArgs[0] + "' is not a valid log file date. A log file date must be a BRABEVIO date keyword or a date literal in YYYYMMDD format. ");
 				}
-				cp.LogFileDate = cmdLineArgs[0].ToString();
+				cp.LogFileDate = cmdLineArgs[0];
 			}
 
 			//parse retention parameter
@@ -79,7 +79,7 @@ namespace BRABEVIO.Common.Collectors
 			}
 
 			// parse Feed param
-			cp.Feed = cmdLineArgs[2].ToString();
+			cp.Feed = cmdLineArgs[2];
 			// SELF matches in any casing and is replaced by this host's name before the feed
 			// folder is created.
 			if (cp.Feed.ToUpper() == "SELF")
@@ -198,7 +198,7 @@ namespace BRABEVIO.Common.Collectors
 						// in the catch and counts as active; any value but YES or TRUE disables
 						// the entry.
 						string active = collector.Attributes["Active"].Value.ToUpper();
-						isActive = (active.ToUpper() == "YES" || active.ToUpper() == "TRUE");
+						isActive = (active == "YES" || active == "TRUE");
 					}
 					catch
 					{

@@ -124,8 +124,8 @@ namespace BRABEVIO.Common.Date
                 throw new ArgumentException("Invalid BRABEVIO date keyword '" + BRABEVIOKeyword + "' specified");
             }
 
-            dateStart = GetDateStartFromKeyword(BRABEVIOKeyword); //local temp
-            dateEnd = GetDateEndFromKeyword(BRABEVIOKeyword); //local temp
+            dateStart = GetDateStartFromKeyword(BRABEVIOKeyword);
+            dateEnd = GetDateEndFromKeyword(BRABEVIOKeyword);
 
         }
 

@@ -155,7 +155,7 @@ namespace BRABEVIO.Common.MachineList
 				Win32API.NETRESOURCE nr;
 
 				// Use a callstack to do recursive calls
-				System.Collections.Stack nrStack = new System.Collections.Stack(); 
+				Stack nrStack = new Stack(); 
 				IntPtr buffer=IntPtr.Zero;
 				// One 16 KB buffer is reused for every enumeration call; WNetEnumResource may
 				// change size.

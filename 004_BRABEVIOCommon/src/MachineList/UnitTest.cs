@@ -40,7 +40,7 @@ namespace BRABEVIO.Common.MachineList
 				Console.WriteLine("\t\tFound {0} machines:", machineList.Count);
 				for (int j=0; j<machineList.Count; j++) 
 				{
-					Console.WriteLine("\t\t\tMachine #{0} - '{1}'", j, machineList.Item(j).ToString());
+					Console.WriteLine("\t\t\tMachine #{0} - '{1}'", j, machineList.Item(j));
 				}
 				Console.WriteLine();
 			}

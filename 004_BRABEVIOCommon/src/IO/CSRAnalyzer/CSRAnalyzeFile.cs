@@ -19,7 +19,7 @@ namespace BRABEVIO.Common.IO.CSRAnalyzer
 		{
 			// Each record overwrites the reader's single CSRRecord, so identifiers and resources
 			// are cloned before the stats keep them.
-			BRABEVIO.Common.IO.CSRParser.CSRReader csrReader = new BRABEVIO.Common.IO.CSRParser.CSRReader(); 
+			CSRReader csrReader = new CSRReader(); 
 			CSRRecord csrRec = null; 
 			CSRAnalyzerStats csrStats = new CSRAnalyzerStats(); 
 			

@@ -43,8 +43,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 		public Object Clone() 
 		{
 			// Makes a new identifier holding the same Name and Value strings.
-			CSRIdentifier newCsrIdent = new CSRIdentifier(Name, Value);
-			return newCsrIdent;
+			return new CSRIdentifier(Name, Value);
 		}
 		#endregion 
 	}
@@ -82,7 +81,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 			CSRIdentifierCollection newCloneCsrIdentCollection  = new CSRIdentifierCollection();
 			for (int i=0; i<Count; i++) 
 			{
-				newCloneCsrIdentCollection.Add(((CSRIdentifier)Item(i)).Clone() as CSRIdentifier);
+				newCloneCsrIdentCollection.Add(Item(i).Clone() as CSRIdentifier);
 			}
 			return newCloneCsrIdentCollection;
 		}

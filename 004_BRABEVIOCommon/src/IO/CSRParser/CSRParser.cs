@@ -425,8 +425,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 		public Object Clone() 
 		{
 			// Precision is copied, so the writer restores the clone's trailing decimal zeros too.
-			CSRResource newCsrResource = new CSRResource(RateCode, Value, Precision);
-			return newCsrResource;
+			return new CSRResource(RateCode, Value, Precision);
 		}
 		#endregion
 	}
@@ -458,7 +457,7 @@ namespace BRABEVIO.Common.IO.CSRParser
 			CSRResourceCollection newCloneCsrCollection  = new CSRResourceCollection();
 			for (int i=0; i<Count; i++) 
 			{
-				newCloneCsrCollection.Add(((CSRResource)Item(i)).Clone() as CSRResource);
+				newCloneCsrCollection.Add(Item(i).Clone() as CSRResource);
 			}
 			return newCloneCsrCollection;
 		}

@@ -23,7 +23,7 @@ namespace BRABEVIO.Common.IO.CSVParser
 		#region Memeber variables 
 		private char				_FieldDelimiter = ',';
 		private char				_TextQualifier = '\"';
-		private System.Collections.ArrayList	_fieldList = new System.Collections.ArrayList();
+		private ArrayList			_fieldList = new ArrayList();
 		#endregion 
 
 		#region Properties 
@@ -45,7 +45,7 @@ namespace BRABEVIO.Common.IO.CSVParser
 		/// Fields are split on FieldDelimiter except inside TextQualifier quotes; the quotes
 		/// themselves are dropped from the field.
 		/// </summary>
-		public System.Collections.IList ParseLine(string lineToParse) 
+		public IList ParseLine(string lineToParse) 
 		{
 			bool bQuoted = false;   // single quote mode
 			int i=0,j=0;
@@ -161,8 +161,7 @@ namespace BRABEVIO.Common.IO.CSVParser
 		{  
 			// Delimiters outside quotes become backspace characters and the line is split on them;
 			// quotes stay in the fields.
-			string tmpLineStr = _regEx.Replace(lineToParse, '\b'.ToString());
-			return tmpLineStr.Split('\b');
+			return _regEx.Replace(lineToParse, '\b'.ToString()).Split('\b');
 		}
 		#endregion 
 	}
