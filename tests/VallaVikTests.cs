@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs V1-V6: VallaVik run as its user runs it, under the Windows API stand-in.</summary>
+	/// <summary>VallaVik run as its user runs it, under the Windows API stand-in.</summary>
 	public class VallaVikTests
 	{
 		/// <summary>tree: 1 file of 1000 bytes; a: 2048 + 3000; a/a1: 4096; a/a1/a11: 5000; b: 100.</summary>
@@ -53,7 +53,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void PlainPathGivesOneRecordPerFolderDownToTheLevel()
 		{
-			string folder = ProgramRun.NewFolder("vv1");
+			string folder = ProgramRun.NewFolder("plain");
 			string tree = MakeTree(folder);
 			string output = RunVallaVik(folder, "LogDate=20240101", "Feed=F1", "OutputFolder=" + folder, "PathToScan=" + tree, "NumberOfLevels=1", "Units=BYTES");
 			Assert.Contains("Scan Time:", output);
@@ -68,7 +68,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void UncPathWithOwnersGivesTheSameRecordsInOtherUnits()
 		{
-			string folder = ProgramRun.NewFolder("vv2");
+			string folder = ProgramRun.NewFolder("unc");
 			MakeTree(folder);
 			string unc = @"\" + folder.Replace('/', '\\') + @"\tree";
 			string output = RunVallaVik(folder, "LogDate=20240101", "Feed=F2", "OutputFolder=" + folder, "PathToScan=" + unc + @"\", "NumberOfLevels=2", "Units=KB", "CollectFileOwnerDetails=TRUE");
@@ -87,7 +87,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void EachFileCountsUnderItsOwnOwner()
 		{
-			string folder = ProgramRun.NewFolder("vv4");
+			string folder = ProgramRun.NewFolder("owners");
 			File.WriteAllBytes(Path.Combine(folder, "a"), new byte[10]);
 			File.WriteAllBytes(Path.Combine(folder, "b"), new byte[200]);
 			System.Diagnostics.Process.Start("chown", "nobody " + Path.Combine(folder, "a")).WaitForExit();
@@ -108,7 +108,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void AllScansTheFeedsDriveShares()
 		{
-			string folder = ProgramRun.NewFolder("vv3");
+			string folder = ProgramRun.NewFolder("all");
 			string share = Path.Combine(Path.GetTempPath(), "Y$", Path.GetFileName(folder));
 			Directory.CreateDirectory(share);
 			File.WriteAllBytes(Path.Combine(share, "g"), new byte[2000]);
@@ -128,7 +128,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void ArgumentAndPathErrors()
 		{
-			string folder = ProgramRun.NewFolder("vv6");
+			string folder = ProgramRun.NewFolder("errors");
 			string output = RunVallaVik(folder, "LogDate=20240101", "Feed=F", "OutputFolder=" + folder);
 			Assert.Contains("Argument Error: Path to scan not specified.", output);
 			Assert.Contains("Usage is: VallaVik", output);

@@ -93,7 +93,7 @@ namespace BRABEVIO.WinDisk.Loggers {
         }
 
         // Create the CSR file.
-        _csrWriter = new Common.IO.CSRParser.CSRWriter();
+        _csrWriter = new CSRWriter();
         try {
           _csrWriter.FileOpen(fileName, true);
         } catch (Exception e) {
@@ -120,8 +120,7 @@ namespace BRABEVIO.WinDisk.Loggers {
       // Convert the size to the units that we want to log for.
       sizeForCSR =
           decimal.Round(
-          sizeForCSR /
-          ((decimal)loggingOptions.Units * 1.0m), 6);
+          sizeForCSR / loggingOptions.Units, 6);
 
       // Only write the entry out if there is information
       // to log. Don't want to have all these entries written.
@@ -133,18 +132,18 @@ namespace BRABEVIO.WinDisk.Loggers {
         _csrRecord.DateStart = loggingOptions.DateStart;
         _csrRecord.DateEnd = loggingOptions.DateEnd;
         _csrRecord.Identifiers.Add(
-            new BRABEVIO.Common.IO.CSRParser.CSRIdentifier("Feed", feed));
+            new CSRIdentifier("Feed", feed));
         _csrRecord.Identifiers.Add(
-            new BRABEVIO.Common.IO.CSRParser.CSRIdentifier("Path",
+            new CSRIdentifier("Path",
             dirSummary.DirectoryName));
         _csrRecord.Identifiers.Add(
-            new BRABEVIO.Common.IO.CSRParser.CSRIdentifier("Folder",
+            new CSRIdentifier("Folder",
             dirSummary.LowestDirectoryName));
         _csrRecord.Resources.Add(
-            new BRABEVIO.Common.IO.CSRParser.CSRResource("DISKFILE",
+            new CSRResource("DISKFILE",
             Convert.ToDecimal(filesForCSR)));
         _csrRecord.Resources.Add(
-            new BRABEVIO.Common.IO.CSRParser.CSRResource("DISKSIZE",
+            new CSRResource("DISKSIZE",
             sizeForCSR, 6));
         _csrWriter.WriteCSRRecord(_csrRecord);
       } // end if.
@@ -201,9 +200,8 @@ namespace BRABEVIO.WinDisk.Loggers {
     private string _logFilePath = "";
     private string _logFilePrefix = "VallaVik-";
 
-    private Common.IO.CSRParser.CSRWriter _csrWriter = null;
-    private Common.IO.CSRParser.CSRRecord _csrRecord =
-        new Common.IO.CSRParser.CSRRecord();
+    private CSRWriter _csrWriter = null;
+    private CSRRecord _csrRecord = new CSRRecord();
 
 
 

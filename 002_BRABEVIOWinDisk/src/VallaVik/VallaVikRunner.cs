@@ -77,7 +77,7 @@ namespace VallaVik
 						pathToScan = pathToScan.Substring(0, pathToScan.Length - 1);
 
 					// set optional values...
-					try{fileOwnerDetails = (param.CustomParameters["CollectFileOwnerDetails"].ToString().ToUpper() == "TRUE");} 
+					try{fileOwnerDetails = (param.CustomParameters["CollectFileOwnerDetails"].ToUpper() == "TRUE");} 
 					catch{fileOwnerDetails =false;}
 
 					try{numLevels = Int32.Parse(param.CustomParameters["NumberOfLevels"]);} 
@@ -163,7 +163,7 @@ namespace VallaVik
 						// 'Z' - 'C' + 1 is 24 drive letters.
 						for(int i = 0; i < ('Z' - 'C' + 1); i++)
 						{
-							char driveLetter = (char)(((int)'C') + i);
+							char driveLetter = (char)('C' + i);
 
 							string curPath = @"\\" + param.Feed + @"\" + driveLetter + @"$";
 							if (Directory.Exists(curPath))
@@ -328,7 +328,7 @@ namespace VallaVik
 				long dirSizeMB = d.TotalFileSize + d.TotalFileSizeSubtree;
 
 				units = @"MB";
-				decimal ds = (decimal)dirSizeMB / 1048576;
+				decimal ds = (decimal)dirSizeMB / UNITS_MB;
 
 				Console.WriteLine("{0} {1} {2}{3}",
 					d.DirectoryName, 
