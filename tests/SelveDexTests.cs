@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs S1-S4: SelveDex run as its user runs it, under the event log stand-in.</summary>
+	/// <summary>SelveDex run as its user runs it, under the event log stand-in.</summary>
 	public class SelveDexTests
 	{
 		private static readonly DateTime Day = new DateTime(2024, 1, 15);
@@ -37,7 +37,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void FilePrintEventsInRangeBecomeEvtPrtRecords()
 		{
-			string folder = ProgramRun.NewFolder("sd1");
+			string folder = ProgramRun.NewFolder("print");
 			string log = Path.Combine(folder, "saved", "print.evt");
 			PrintLog().Save(log);
 			string output = Run(folder, "LogDate=20240115", "Feed=F1", "OutputFolder=" + folder, "LogSource=" + log.Replace('/', '\\'), "LogType=FILE", "EventType=PRINT");
@@ -60,7 +60,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void FileUpsEventsPairIntoOutages()
 		{
-			string folder = ProgramRun.NewFolder("sd2");
+			string folder = ProgramRun.NewFolder("ups");
 			string log = Path.Combine(folder, "ups.evt");
 			EvtFile evt = new EvtFile();
 			evt.Add("UPS", 1161, Day.AddHours(10));
@@ -83,7 +83,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void ServerReadsTheNamedMachinesSystemLog()
 		{
-			string folder = ProgramRun.NewFolder("sd3");
+			string folder = ProgramRun.NewFolder("server");
 			PrintLog().Save(Path.Combine(folder, "logs", "HOST1", "System.evt"));
 			Environment.SetEnvironmentVariable("WINAPI_EVENTLOG_ROOT", Path.Combine(folder, "logs"));
 			string output = Run(folder, "LogDate=20240115", "Feed=F3", "OutputFolder=" + folder, @"LogSource=\\HOST1", "LogType=SERVER", "EventType=PRINT");
@@ -103,7 +103,7 @@ namespace BRABEVIO.Tests
 		[Fact]
 		public void ArgumentErrorsShowUsage()
 		{
-			string folder = ProgramRun.NewFolder("sd4");
+			string folder = ProgramRun.NewFolder("errors");
 			string[][] cases = new string[][]
 			{
 				new string[] { "LogType=FILE", "EventType=PRINT", "Log source not specified." },

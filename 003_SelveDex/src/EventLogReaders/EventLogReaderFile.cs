@@ -13,7 +13,7 @@ namespace SelveDex.EventLogReaders
     {
         #region Private Members
 
-        private SelveDex.EventLogItems.EventLogItemList _logEntries = null;
+        private EventLogItemList _logEntries = null;
         private string _machineName = null;
         private string _sourceName = null;
         private event EventLogReadProgressDelegate _evtReadProgress = null;
@@ -102,7 +102,7 @@ namespace SelveDex.EventLogReaders
                 {
                     int readResult = Win32API.ReadEventLog(
                                         logHandle,
-                                        5,  /* Forwards, sequential read. */
+                                        Win32API.EVENTLOG_SEQUENTIAL_READ | Win32API.EVENTLOG_FORWARDS_READ,
                                         0,
                                         buffer,
                                         readBufferSize,
@@ -162,7 +162,7 @@ namespace SelveDex.EventLogReaders
                                     ptrBuff, 
                                     typeof(Win32API.EVENTLOGRECORD));
 
-                            uint recordLength = (uint)logRecord.length;
+                            uint recordLength = logRecord.length;
 
                             // A length below the header size could stop the loop from moving
                             // forward, and one past the data read would run off the buffer; either
@@ -180,8 +180,8 @@ namespace SelveDex.EventLogReaders
                             // Keeps only the low 16 bits, matching the masking in the server
                             // reader; for example 0x40000010 becomes 16.
                             logEntry.EventID = (int)(logRecord.eventId & 0xffff);
-                            // Record times are seconds since 1970-01-01; 86400 gives 1970-01-02
-                            // 00:00. No time-zone conversion is done.
+                            // Record times are seconds since 1970-01-01 UTC, given in local time;
+                            // 86400 gives 1970-01-02 00:00 UTC.
                             logEntry.TimeGenerated = (EventDateOrigin + new System.TimeSpan(logRecord.timeGenerated * System.TimeSpan.TicksPerSecond)).ToLocalTime();
                             logEntry.TimeWritten = (EventDateOrigin + new System.TimeSpan(logRecord.timeWritten * System.TimeSpan.TicksPerSecond)).ToLocalTime();
                             /* Next is sources name. */
@@ -200,7 +200,7 @@ namespace SelveDex.EventLogReaders
 
                             // An offset past the record points at recordEnd, so every replacement
                             // string comes back empty rather than reading outside the record.
-                            if ((uint)logRecord.stringOffset <= recordLength)
+                            if (logRecord.stringOffset <= recordLength)
                             {
                                 ptrStrings = new IntPtr(ptrBuff.ToInt64() + logRecord.stringOffset);
                             }

@@ -10,7 +10,7 @@ namespace SelveDex.EventLogReaders
     internal sealed class EventLogReaderServer : IEventLogReader
     {
         #region Private Members
-        private SelveDex.EventLogItems.EventLogItemList _logEntries = null;
+        private EventLogItemList _logEntries = null;
         private string _machineName = null;
         private string _sourceName = null;
         private event EventLogReadProgressDelegate _evtReadProgress = null;

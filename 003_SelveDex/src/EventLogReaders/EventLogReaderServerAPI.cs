@@ -166,7 +166,7 @@ namespace SelveDex.EventLogReaders
                     // The walk below steps from record to record using each record's length field.
                     EventLogItem logEntry = null;
 
-                    int myint;
+                    int stringIndex;
                     //walk through Event Log Records... numBytesRead contains the total number of bytes of data returned
 
                     for (IntPtr readBufferPosition = readBuffer; readBufferPosition.ToInt64() < (readBuffer + (int)numBytesRead).ToInt64(); )
@@ -186,10 +186,10 @@ namespace SelveDex.EventLogReaders
                         logEntry.EventID = (int)readBufferMap.eventId & 0xFFFF;
 
                         //dates/times are stored in seconds since 1970, need to do the mutliplication to convert them into 100 nanosecond ticks for the DateTime type
-                        logEntry.TimeGenerated = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeGenerated * 10000000L)).ToLocalTime();
+                        logEntry.TimeGenerated = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeGenerated * TimeSpan.TicksPerSecond)).ToLocalTime();
                         // The seconds-since-1970 values count from midnight UTC and are given in
                         // local time. For example, 86400 gives 2 January 1970 00:00 UTC.
-                        logEntry.TimeWritten = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeWritten * 10000000L)).ToLocalTime();
+                        logEntry.TimeWritten = EventDateOrigin.Add(new TimeSpan(readBufferMap.timeWritten * TimeSpan.TicksPerSecond)).ToLocalTime();
 
                         //the record continues with a string containing the source name in 1 byte characters
                         IntPtr stringPosition = readBufferPosition + Marshal.SizeOf(readBufferMap);
@@ -208,10 +208,10 @@ namespace SelveDex.EventLogReaders
                         // start of the record, not from the end of the machine name.
                         stringPosition = readBufferPosition + (int)readBufferMap.stringOffset;
 
-                        for (myint = 0; myint < readBufferMap.numStrings; myint++)
+                        for (stringIndex = 0; stringIndex < readBufferMap.numStrings; stringIndex++)
                         {
-                            strarray[myint] = Marshal.PtrToStringAnsi(stringPosition);
-                            stringPosition += strarray[myint].Length + 1;
+                            strarray[stringIndex] = Marshal.PtrToStringAnsi(stringPosition);
+                            stringPosition += strarray[stringIndex].Length + 1;
                         }
                         // A record with numStrings of zero gets an empty array, not null.
                         logEntry.ReplacementStrings = strarray;

@@ -236,7 +236,7 @@ internal class PrintLoggerDetail : IPrintLogger, IDisposable
 internal class PrintLoggerResource : IPrintLogger, IDisposable
 {
 	private string _logFileExtension = ".txt";
-	private char _logFileFieldDelimiter = (char)',';
+	private char _logFileFieldDelimiter = ',';
 	private string _logFileName = "";
 	private string _logFilePath = "";
 	private string _logFilePrefix = "BRABEVIOPrintLog-";
@@ -323,7 +323,7 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 		// the next call.
 		try
 		{
-			printKB = (ulong) 0;
+			printKB = 0;
 			long printKBtest;
 			
 			printKBtest = long.Parse( eventItem.ReplacementStrings[5] );
@@ -331,7 +331,7 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 			// and then 2097151 KB. Unlike the detail logger, sizes under 1024 bytes record 0 here.
 			if (printKBtest >= 0) printKB = (ulong) (printKBtest / 1024);
 			else printKB = (ulong) ((printKBtest & 0x7fffffff) / 1024);
-			_csrRecord.Resources.Add( new CSRResource( "WPRTPRKB" , (decimal) printKB ) );
+			_csrRecord.Resources.Add( new CSRResource( "WPRTPRKB" , printKB ) );
 		}
 		catch( Exception )
 		{
@@ -347,8 +347,8 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 			printPageCount = long.Parse( eventItem.ReplacementStrings[6] );
 			// A negative count is sent through the same catch, so callers get a single "Record
 			// skipped" message for both parse and range failures.
-			if (printPageCount < (long) 0) throw new Exception( "Invalid page count." );
-			_csrRecord.Resources.Add( new CSRResource( "WPRTPRPC" , (decimal)(UInt64)printPageCount ) );
+			if (printPageCount < 0) throw new Exception( "Invalid page count." );
+			_csrRecord.Resources.Add( new CSRResource( "WPRTPRPC" , printPageCount ) );
 		}
 		catch( Exception )
 		{
@@ -422,7 +422,7 @@ internal class PrintLoggerResource : IPrintLogger, IDisposable
 internal class UPSLoggerResource : IUPSLogger, IDisposable
 {
 	private string _logFileExtension = ".txt";
-	private char _logFileFieldDelimiter = (char)',';
+	private char _logFileFieldDelimiter = ',';
 	private string _logFileName = "";
 	private string _logFilePath = "";
 	private string _logFilePrefix = "CIMSUPSLog-";
