@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs W5-W9: graphs, chart image, graph and cross-tab drills, calendar, over HTTP.</summary>
+	/// <summary>Graphs, chart image, graph and cross-tab drills, calendar, over HTTP.</summary>
 	[Collection("site")]
 	public class GraphSiteTests
 	{

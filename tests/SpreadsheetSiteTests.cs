@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BRABEVIO.Tests
 {
-	/// <summary>Jobs W1-W4 and the grid drill of W6, over HTTP as a user's browser does them.</summary>
+	/// <summary>Spreadsheets and their grid drill, over HTTP as a user's browser does them.</summary>
 	[Collection("site")]
 	public class SpreadsheetSiteTests
 	{

@@ -796,7 +796,7 @@ namespace briberix.BRABEVIOComponents
 			for(int i = 0; i < (postread.Length -1); i++)
 			{
 				string[] thisField = postread[i].Split("$$".ToCharArray());
-				if(thisField.Length ==(3))
+				if(thisField.Length == 3)
 				{
 					jsArray += "arrFields[" + sCount + "]='" + HttpUtility.JavaScriptStringEncode(thisField[0]) + "';\n";					
 					sCount++;

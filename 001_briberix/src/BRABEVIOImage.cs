@@ -36,9 +36,8 @@ namespace briberix
 			{
 				File.Delete(imgPath);
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
-				string wah = ex.ToString();
 			}
 		}
 

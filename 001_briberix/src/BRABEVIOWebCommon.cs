@@ -16,9 +16,9 @@ namespace briberix
 		/// </summary>
 		public bool Connect()
 		{
-			COMClassInstance ObjectOutput2 = new COMClassInstance("BRABEVIOAdminLib.CWebDSN");					
+			COMClassInstance webDSN = new COMClassInstance("BRABEVIOAdminLib.CWebDSN");					
 
-			string dsn =(string)ObjectOutput2.InvokeMember("BuildConnectionString",new object[] {"BRABEVIOServer"}); 
+			string dsn =(string)webDSN.InvokeMember("BuildConnectionString",new object[] {"BRABEVIOServer"}); 
 			return Connect(dsn);
 		}
 		public bool Connect(string dsn)

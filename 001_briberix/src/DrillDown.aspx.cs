@@ -184,7 +184,7 @@ namespace briberix
 			}
 		}
 
-		private void DateGrid1_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs i)
+		private void DataGrid1_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs i)
 		{
 		    if (i.Item.ItemType == ListItemType.Header)
 			{
@@ -197,9 +197,9 @@ namespace briberix
 		}
 
 
-		private void DateGrid1_ItemDataBound(object sender, System.Web.UI.WebControls.DataGridItemEventArgs i)
+		private void DataGrid1_ItemDataBound(object sender, System.Web.UI.WebControls.DataGridItemEventArgs i)
 		{
-			// date grid bound items
+			// data grid bound items
 			for (int counter = 0; counter < i.Item.Cells.Count; counter++) 
 			{
 				try 
@@ -209,7 +209,6 @@ namespace briberix
 
 					decimal l = Convert.ToDecimal(i.Item.Cells[counter].Text);
 					if (excel == null) Response.Write("Excel object is null :(");
-					ExcelField ef = excel.GetVisibleField(counter,true);
 					i.Item.Cells[counter].Text = l.ToString(excel.GetVisibleField(counter,true).format,ci);
 				}
 				catch (System.FormatException) {}
@@ -232,8 +231,8 @@ namespace briberix
 		private void InitializeComponent()
 		{
 			this.Load += new System.EventHandler(this.Page_Load);
-			this.DataGrid1.ItemCreated += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DateGrid1_ItemCreated);
-			this.DataGrid1.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DateGrid1_ItemDataBound);
+			this.DataGrid1.ItemCreated += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DataGrid1_ItemCreated);
+			this.DataGrid1.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DataGrid1_ItemDataBound);
 
 		}
 

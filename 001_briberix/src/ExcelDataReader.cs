@@ -332,7 +332,6 @@ namespace briberix
 
 		public string Write(string filePath)
 		{
-			string text = sql_run + "<br>";
 			StringBuilder export = new StringBuilder();
 
 			string[] h = (string[])Headers.ToArray(typeof(string));

@@ -145,8 +145,8 @@ namespace briberix
 		/// </summary>
 		private void InitializeComponent()
 		{    
-			this.DataGrid1.ItemCreated += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DateGrid1_ItemCreated);
-			this.DataGrid1.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DateGrid1_ItemDataBound);
+			this.DataGrid1.ItemCreated += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DataGrid1_ItemCreated);
+			this.DataGrid1.ItemDataBound += new System.Web.UI.WebControls.DataGridItemEventHandler(this.DataGrid1_ItemDataBound);
 			this.Select1.ServerChange += new System.EventHandler(this.Select1_ServerChange);
 			this.Submit1.ServerClick += new System.EventHandler(this.Submit1_ServerClick);
 			this.Load += new System.EventHandler(this.Page_Load);
@@ -156,7 +156,7 @@ namespace briberix
 		#endregion
 
 		#region DataGrid Manipulation
-		private void DateGrid1_ItemDataBound(object sender, DataGridItemEventArgs i)
+		private void DataGrid1_ItemDataBound(object sender, DataGridItemEventArgs i)
 		{
 			if (i.Item.ItemType != ListItemType.Header && excel.GroupBy)
 			{
@@ -183,7 +183,7 @@ namespace briberix
 			}
 		}
 
-		private void DateGrid1_ItemCreated(object sender, DataGridItemEventArgs i)
+		private void DataGrid1_ItemCreated(object sender, DataGridItemEventArgs i)
 		{
 			if(i.Item.ItemType == ListItemType.Header){
 				TableCellCollection tcCol = i.Item.Cells;
@@ -423,10 +423,10 @@ namespace briberix
 				{
 					if(allCritieria[j] != null && allCritieria[j]!="")
 					{
-						String[] crit7 = allCritieria[j].Split("$$".ToCharArray());
+						String[] criterion = allCritieria[j].Split("$$".ToCharArray());
 						// the field must be one of the report's and the operator one of the comparisons
-						if(crit7.Length ==5 && excel.GetFieldByName(crit7[0]) != null && Array.IndexOf(new String[] {"=", "<>", "<", ">", "<=", ">="}, crit7[2]) != -1)
-							excel.UserCrossTabCritera += "AND "+excel.GetFieldByName(crit7[0]).TrueName+crit7[2]+"'"+crit7[4].Replace("'", "''")+"' ";						
+						if(criterion.Length ==5 && excel.GetFieldByName(criterion[0]) != null && Array.IndexOf(new String[] {"=", "<>", "<", ">", "<=", ">="}, criterion[2]) != -1)
+							excel.UserCrossTabCritera += "AND "+excel.GetFieldByName(criterion[0]).TrueName+criterion[2]+"'"+criterion[4].Replace("'", "''")+"' ";						
 					}
 				}
 			}

@@ -95,15 +95,15 @@ namespace briberix
 		/// </summary>
 		private void InitializeComponent()
 		{    
-			this.DataGrid1.ItemCreated+=new DataGridItemEventHandler(DateGrid1_ItemCreated);
-			this.DataGrid1.ItemDataBound+=new DataGridItemEventHandler(DateGrid1_ItemDataBound);
+			this.DataGrid1.ItemCreated+=new DataGridItemEventHandler(DataGrid1_ItemCreated);
+			this.DataGrid1.ItemDataBound+=new DataGridItemEventHandler(DataGrid1_ItemDataBound);
 			this.Select1.ServerChange+=new System.EventHandler(this.Select1_ServerChange);
 			this.Submit1.ServerClick+=new EventHandler(Submit1_ServerClick);
 			this.Load += new System.EventHandler(this.Page_Load);
 		}
 		#endregion
 
-		private void DateGrid1_ItemDataBound(object sender, DataGridItemEventArgs i)
+		private void DataGrid1_ItemDataBound(object sender, DataGridItemEventArgs i)
 		{
 			if (i.Item.ItemType != ListItemType.Header)
 			{
@@ -124,7 +124,7 @@ namespace briberix
 			}			
 		}
 		
-		private void DateGrid1_ItemCreated(object sender, DataGridItemEventArgs i)
+		private void DataGrid1_ItemCreated(object sender, DataGridItemEventArgs i)
 		{
 			if  (i.Item.ItemType == ListItemType.Header )
 			{
@@ -315,7 +315,7 @@ namespace briberix
 
 		private bool setCustomControlValues()
 		{
-			bool RTRN=false;
+			bool found=false;
 			loadRelavantSystemControls();
 			for (int i=0; i<excel.CustomControls.Count;i++)
 			{
@@ -333,7 +333,7 @@ namespace briberix
 						ck.Expires=DateTime.Now.AddHours(5);
 						Response.Cookies.Add(ck);
 						
-						RTRN=true;
+						found=true;
 					}
 				}
 				catch (Exception ex)
@@ -345,24 +345,24 @@ namespace briberix
 					}
 				}
 			}
-			return RTRN;
+			return found;
 		}
 
 		private void loadRelavantSystemControls()
 		{
 			for (int i=0; i<excel.SystemControls.Count; i++)
 			{
-				SPParam customControl = (SPParam)excel.SystemControls[i];
-				switch(customControl.Name.ToLower())
+				SPParam systemParam = (SPParam)excel.SystemControls[i];
+				switch(systemParam.Name.ToLower())
 				{
 					case "userid":
-						customControl.Value=web.User.ID;
+						systemParam.Value=web.User.ID;
 						break;
 					case "groupid":
-						customControl.Value=web.User.groupID;
+						systemParam.Value=web.User.groupID;
 						break;
 					case "accountlength":
-						customControl.Value = web.User.accountLength;
+						systemParam.Value = web.User.accountLength;
 						break;		
 				}
 			}
@@ -394,50 +394,50 @@ namespace briberix
 					MyControl.CurSelect1.Items.Add("--Select--");
 					if (field.Selectable)
 					{
-						System.Web.UI.WebControls.ListItem ck=new System.Web.UI.WebControls.ListItem("Hide");
+						System.Web.UI.WebControls.ListItem option=new System.Web.UI.WebControls.ListItem("Hide");
 						if (Request.Cookies[field.TrueName]!= null)
 						{
 							if (Request.Cookies[field.TrueName].Value=="Hide")
 							{
-								ck.Selected=true;
+								option.Selected=true;
 							}
 						}
-						MyControl.CurSelect1.Items.Add(ck);
+						MyControl.CurSelect1.Items.Add(option);
 					}
 					if (field.Sortable)
 					{
-						System.Web.UI.WebControls.ListItem ck=new System.Web.UI.WebControls.ListItem("Sort Ascending");
+						System.Web.UI.WebControls.ListItem option=new System.Web.UI.WebControls.ListItem("Sort Ascending");
 						if (Request.Cookies[field.TrueName]!= null)
 						{
 							if (Request.Cookies[field.TrueName].Value=="Sort Ascending")
 							{
-								ck.Selected=true;
+								option.Selected=true;
 							}
 						}
-						MyControl.CurSelect1.Items.Add(ck);
-						ck=new System.Web.UI.WebControls.ListItem("Sort Desending");
+						MyControl.CurSelect1.Items.Add(option);
+						option=new System.Web.UI.WebControls.ListItem("Sort Desending");
 						if (Request.Cookies[field.TrueName]!= null)
 						{
 							if (Request.Cookies[field.TrueName].Value=="Sort Desending")
 							{
-								ck.Selected=true;
+								option.Selected=true;
 							}
 						}
-						MyControl.CurSelect1.Items.Add(ck);
+						MyControl.CurSelect1.Items.Add(option);
 					}
 					if (field.Criteria)
 					{
 						MyControl.criteria=true;
 						MyControl.setCID(field.TrueName);
-						System.Web.UI.WebControls.ListItem ck=new System.Web.UI.WebControls.ListItem("Condition");
+						System.Web.UI.WebControls.ListItem option=new System.Web.UI.WebControls.ListItem("Condition");
 						if (Request.Cookies[field.TrueName]!= null)
 						{
 							if (Request.Cookies[field.TrueName].Value=="Condition")
 							{
-								ck.Selected=true;
+								option.Selected=true;
 							}
 						}
-						MyControl.CurSelect1.Items.Add(ck);
+						MyControl.CurSelect1.Items.Add(option);
 					}
 				
 					PlaceHolder1.Controls.Add(MyControl);  

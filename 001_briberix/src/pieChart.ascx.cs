@@ -131,7 +131,7 @@ namespace briberix
 			int barCount=0;
 			int rightMargin=20;
 			int i;
-			int barGridLines=3;
+			int lastDrillLevel=3;
 
 			for (i=0; i<ds.Table.Rows.Count; i++)
 			{
@@ -164,7 +164,7 @@ namespace briberix
 					{	
 						string url = "";
 
-						if (level != barGridLines)
+						if (level != lastDrillLevel)
 							url = Request.Url.GetLeftPart(System.UriPartial.Path).Replace("graph.aspx","DrillDown.aspx") + "?action=showDrillDown&id=" + id + "&key=" + Server.UrlEncode(ds.Table.Rows[i][keyColumnName].ToString().Trim()) + "&graph=true&drillCol=" + keyColumnName + "&uid=" + Server.UrlEncode(userID)+ "&glevel=" + level; 
 						else
 							url = Request.Url.ToString();
